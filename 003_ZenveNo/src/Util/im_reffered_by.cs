@@ -1,0 +1,10 @@
+namespace ZenveNo.Util {
+    /// <summary>
+    /// Only success and msg are read, and both bind to JSON keys by name.
+    /// </summary>
+    public class im_reffered_by {
+
+        public bool success { get; set; }
+        public string msg { get; set; }
+    }
+}

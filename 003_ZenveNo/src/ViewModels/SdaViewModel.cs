@@ -1,0 +1,80 @@
+using Avalonia;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using SteamAuth;
+using System;
+using System.Threading.Tasks;
+using System.Timers;
+using ZenveNo.Contexts;
+
+namespace ZenveNo.ViewModels
+{
+    public class SdaViewModel: ReactiveObject, IRoutableViewModel
+    {
+        private MainViewModel mainViewModel { get; }
+
+        public IScreen HostScreen { get; }
+
+        // The unique identifier to determine the URL path for this VM.
+        public string UrlPathSegment { get; } = "SdaViewModel";
+
+        [Reactive]
+        public string guardCode { get; set; } = Translator.GetText("Loading");
+
+        [Reactive]
+        public int progress { get; set; } = 30;
+
+        public bool auto_accept
+        {
+            get
+            {
+                return sSetting.SelectedAccount.Account.auto_accept;
+            }
+            set
+            {
+                sSetting.SelectedAccount.Account.auto_accept = !sSetting.SelectedAccount.Account.auto_accept;
+            }
+        }
+
+        public async Task Copy()
+        {
+            try
+            {
+                await AvaloniaLocator.Current.GetService<Avalonia.Input.Platform.IClipboard>().SetTextAsync(guardCode);
+                SystemTray.Notifi(Translator.GetText("Guard Code was successfully copied!"), false);
+            }
+            catch(Exception ex)
+            {
+                SystemTray.Notifi(Translator.GetText("Error when copying"), false);
+            }
+        }
+
+        Timer GuardTimer = new Timer();
+
+        public SdaViewModel(MainViewModel screen)
+        {
+            mainViewModel = screen;
+            HostScreen = screen;
+
+            GuardTimer.Elapsed += GuardTimer_Elapsed;
+            GuardTimer.AutoReset = true;
+            GuardTimer.Interval = 1000;
+            GuardTimer.Start();
+        }
+
+        private void GuardTimer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            if (sSetting.SelectedAccount?.Account?.steamGuardAccount == null)
+            {
+                return;
+            }
+
+            long steamTime = TimeAligner.GetSteamTimeAsync().Result;
+            long currentSteamChunk = steamTime / 30L;
+            int secondsUntilChange = (int)(steamTime - (currentSteamChunk * 30L));
+
+            progress = 30 - secondsUntilChange;
+            guardCode = sSetting.SelectedAccount.Account.steamGuardAccount.GenerateSteamGuardCodeForTime(steamTime);
+        }
+    }
+}

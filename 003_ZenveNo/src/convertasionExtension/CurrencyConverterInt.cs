@@ -1,0 +1,41 @@
+using Avalonia.Data.Converters;
+using System;
+using System.Globalization;
+
+namespace ZenveNo.convertasionExtension
+{
+    public class CurrencyConverterInt : IValueConverter
+    {
+        static NLog.Logger logger = NLog.LogManager.GetLogger(nameof(CurrencyConverter));
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                // Convert.ToInt32 rounds to the nearest integer with ties to even, so 2.5 becomes
+                // 2 and 3.5 becomes 4. Values outside the int range throw and show 0.
+                int conv = System.Convert.ToInt32(Convertasion.ToCurrency(Convertasion.ToDouble(value)));
+                return conv;
+            }
+            catch (Exception e)
+            {
+                logger.Error(e, "CurrencyConverter Convert error");
+                return 0;
+            }
+
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                // double.Parse uses the thread culture. Failures return -1 and are not logged.
+                return System.Convert.ToInt32(Convertasion.CurToDol(double.Parse(value.ToString())));
+            }
+            catch
+            {
+                return -1;
+            }
+        }
+    }
+}

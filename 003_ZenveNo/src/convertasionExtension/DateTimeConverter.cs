@@ -1,0 +1,48 @@
+using Avalonia.Data.Converters;
+using System;
+using System.Globalization;
+
+namespace ZenveNo.convertasionExtension
+{
+    /// <summary>
+    /// Avalonia binding converter between DateTimeOffset and "dd.MM.yyyy HH:mm" text. It always
+    /// formats with the invariant culture.
+    /// </summary>
+    public class DateTimeConverter : IValueConverter
+    {
+        static NLog.Logger logger = NLog.LogManager.GetLogger(nameof(DateTimeConverter));
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                // The cast throws on null or any non-DateTimeOffset value. The catch then shows
+                // DateTimeOffset.MinValue as "01.01.0001 00:00".
+                DateTimeOffset datetimeoffs = (DateTimeOffset)value;
+                return datetimeoffs.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
+            }
+            catch (Exception ex)
+            {
+                DateTimeOffset datetimeoffs = DateTimeOffset.MinValue;
+                logger.Error(ex, "DateTimeConverter Convert error");
+                return datetimeoffs.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                // Null input or unparseable text ends in the catch and yields MinValue instead of
+                // a binding error.
+                return DateTimeOffset.Parse(value.ToString(), CultureInfo.InvariantCulture);
+            }
+            catch (Exception e)
+            {
+                logger.Error(e, "DateTimeConverter ConvertBack error");
+                return DateTimeOffset.MinValue;
+            }
+            
+        }
+    }
+}
