@@ -39,7 +39,7 @@ namespace ZenveNo
             return AppBuilder.Configure<App>()
                 .UsePlatformDetect()
                 .UseReactiveUI()
-                .LogToDebug();
+                .LogToTrace();
         }
 
         // Your application's entry point. Here you can initialize your MVVM framework, DI

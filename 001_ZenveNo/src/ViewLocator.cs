@@ -9,7 +9,7 @@ namespace ZenveNo
     {
         public bool SupportsRecycling => false;
 
-        public IControl Build(object data)
+        public Control Build(object data)
         {
             // Maps a view model to its view by name, e.g. ZenveNo.ViewModels.MainWindowViewModel
             // becomes ZenveNo.Views.MainWindowView.
