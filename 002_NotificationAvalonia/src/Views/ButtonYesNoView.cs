@@ -113,14 +113,14 @@ namespace Notification.Avalonia.Views
                 {
                    new Button()
                    {
-                       Classes = Classes.Parse("sbutton gray"),
+                       Classes = { "sbutton", "gray" },
                        [Grid.ColumnProperty]=0,
                        Content = "Yes",Padding = Thickness.Parse("0,0,0,0"),
                         [!Button.CommandProperty] = new Binding("ClickYes"),
                    },
                    new Button()
                    {
-                       Classes = Classes.Parse("sbutton gray"),
+                       Classes = { "sbutton", "gray" },
                        [Grid.ColumnProperty]=2,
                        Content = "No",Padding = Thickness.Parse("0,0,0,0"),
                        [!Button.CommandProperty] = new Binding("ClickNo"),
