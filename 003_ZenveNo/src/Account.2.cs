@@ -314,7 +314,7 @@ namespace ZenveNo
             }
         }
 
-        private void Websocket_MessageReceived(object sender, WebSocket4Net.MessageReceivedEventArgs e)
+        private void wsOpen_MessageReceived(object sender, WebSocket4Net.MessageReceivedEventArgs e)
         {
             if (status != Status.online) return;
             // The wait happens on the socket's thread, and the release happens in the task's
@@ -366,7 +366,7 @@ namespace ZenveNo
                 }
             });
         }
-        private void Websocket_Closed(object sender, EventArgs e)
+        private void wsOpen_Closed(object sender, EventArgs e)
         {
             // The logger may be unset when the close event fires, and the log entries need it.
             if (AccountLogger != null)
@@ -375,13 +375,13 @@ namespace ZenveNo
                 AcceptsLogAdd(new Util.Log(Translator.GetText("WebSocket closed!"), AccountLogger));
             }
         }
-        private void Websocket_Error(object sender, SuperSocket.ClientEngine.ErrorEventArgs e)
+        private void wsOpen_Error(object sender, SuperSocket.ClientEngine.ErrorEventArgs e)
         {
             SendsLogAdd(new Util.Log(string.Format(Translator.GetText("WebSocket error! {0}"), e.Exception.Message), AccountLogger));
             AcceptsLogAdd(new Util.Log(string.Format(Translator.GetText("WebSocket error! {0}"), e.Exception.Message), AccountLogger));
             AccountLogger.Error("WebSocket error! " + e.Exception.ToString());
         }
-        private void Websocket_Opened(object sender, EventArgs e)
+        private void wsOpen_Opened(object sender, EventArgs e)
         {
             Task.Run(async () =>
             {
@@ -514,10 +514,10 @@ namespace ZenveNo
                 try
                 {
                     websocket = new WebSocket4Net.WebSocket(LinkGenerator.drasavo_wss);
-                    websocket.Opened += Websocket_Opened;
-                    websocket.Error += Websocket_Error;
-                    websocket.Closed += Websocket_Closed;
-                    websocket.MessageReceived += Websocket_MessageReceived;
+                    websocket.Opened += wsOpen_Opened;
+                    websocket.Error += wsOpen_Error;
+                    websocket.Closed += wsOpen_Closed;
+                    websocket.MessageReceived += wsOpen_MessageReceived;
                     websocket.DataReceived += Websocket_DataReceived;
                     websocket.AutoSendPingInterval = 10;
                     websocket.EnableAutoSendPing = true;

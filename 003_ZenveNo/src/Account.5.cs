@@ -385,7 +385,7 @@ namespace ZenveNo
         /// Sends price edits in batches of limit_one_req and mirrors the answer into Sales_All.
         /// Prices in _data are in thousandths.
         /// </summary>
-        public async Task SetPrices(edit_items_req _data)
+        public async Task EditItems(edit_items_req _data)
         {
 
             if (!string.IsNullOrEmpty(drasavo_api) && _data.items.Count > 0)

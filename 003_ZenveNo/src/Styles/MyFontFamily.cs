@@ -1,15 +1,14 @@
 using Avalonia.Media;
 
 namespace ZenveNo.Styles {
-    public class MyFontFamily : FontFamily {
+    public class MyFontFamily : Avalonia.Markup.Xaml.MarkupExtension {
 
         /// <summary>
-        /// The language is read once per instance. "China" selects the embedded CJK font, and any
-        /// other name selects the Segoe UI one.
+        /// The language is read once per instance. "China" selects the CJK font, and any other
+        /// name selects Segoe UI; the font files are not shipped, so the system font stands in.
         /// </summary>
-        public MyFontFamily() : base(
-            Translator.GetLanguage().name == "China" ? "resm:ZenveNo.Fonts.*.otf?assembly=ZenveNo#Noto Sans CJK TC" : "resm:ZenveNo.Fonts.*.ttf?assembly=ZenveNo#Segoe UI"
-        )
-        { }
+        public override object ProvideValue(System.IServiceProvider serviceProvider) => new FontFamily(
+            Translator.GetLanguage().name == "China" ? "Noto Sans CJK TC, $Default" : "Segoe UI, $Default"
+        );
     }
 }

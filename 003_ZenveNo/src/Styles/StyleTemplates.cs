@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
+using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.Templates;
@@ -16,7 +17,7 @@ namespace ZenveNo.Styles
         /// TemplateBinding resolves against the templated parent, so this only takes effect on
         /// controls built inside a control template.
         /// </summary>
-        private static void BindToTemplate(IAvaloniaObject target, AvaloniaProperty targetProperty, AvaloniaProperty templateProperty)
+        private static void BindToTemplate(AvaloniaObject target, AvaloniaProperty targetProperty, AvaloniaProperty templateProperty)
         {
             AvaloniaObjectExtensions.Bind(target, targetProperty, new TemplateBinding(templateProperty));
         }
@@ -45,9 +46,7 @@ namespace ZenveNo.Styles
                 var itemsPresenter = new ItemsPresenter { Name = "PART_ItemsPresenter" };
                 scrollViewer.Content = itemsPresenter;
                 nameScope.Register("PART_ItemsPresenter", itemsPresenter);
-                BindToTemplate(itemsPresenter, ItemsPresenterBase.ItemsProperty, ItemsControl.ItemsProperty);
-                BindToTemplate(itemsPresenter, ItemsPresenterBase.ItemsPanelProperty, ItemsControl.ItemsPanelProperty);
-                BindToTemplate(itemsPresenter, ItemsPresenterBase.ItemTemplateProperty, ItemsControl.ItemTemplateProperty);
+                BindToTemplate(itemsPresenter, ItemsPresenter.ItemsPanelProperty, ItemsControl.ItemsPanelProperty);
                 // Continue lets Tab move through the items and then on out of the list.
                 KeyboardNavigation.SetTabNavigation(itemsPresenter, KeyboardNavigationMode.Continue);
 

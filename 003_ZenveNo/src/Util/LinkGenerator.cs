@@ -111,10 +111,10 @@ namespace ZenveNo.Util {
         /// game_id defaults to "730", and the host is fixed rather than taken from drasavo_api_v1.
         /// </summary>
         public static string steam_prices_tm(string game_id = "730") {
-            return "http://203.0.113.10:6152/api/Pricempire/GetSteamPrices/" + game_id + "/USD/";
+            return sSetting.setting.price_server + "/api/Pricempire/GetSteamPrices/" + game_id + "/USD/";
         }
         public static string buff_prices() {
-            return "http://203.0.113.10:6152/api/Pricempire/GetPrices/USD/";
+            return sSetting.setting.price_server + "/api/Pricempire/GetPrices/USD/";
         }
         public static string my_history_v1(string drasavo_api) {
             return drasavo_api_v1 + "my-history?api=" + drasavo_api;

@@ -32,6 +32,36 @@ namespace ZenveNo.Util {
             [JsonProperty("game")]
             public string game { get; set; }
 
+            [JsonProperty("offerId")]
+            public int offerId { get; set; }
+
+            [JsonProperty("itemId")]
+            public string itemId { get; set; }
+
+            [JsonProperty("itemName")]
+            public string itemName { get; set; }
+
+            [JsonProperty("offeredYou")]
+            public bool offeredYou { get; set; }
+
+            [JsonProperty("deliverItems")]
+            public string deliverItems { get; set; }
+
+            [JsonProperty("receiveItems")]
+            public string receiveItems { get; set; }
+
+            [JsonIgnore]
+            public string yourSteamIdAll { get; set; }
+
+            [JsonIgnore]
+            public string receiveItemsName { get; set; }
+
+            [JsonIgnore]
+            public string itemIds { get; set; }
+
+            [JsonIgnore]
+            public string deliverItemsI { get; set; }
+
             [JsonProperty("action")]
             public string action { get; set; }
 
@@ -162,6 +192,9 @@ namespace ZenveNo.Util {
         public class Transaction : ReactiveObject {
             [JsonProperty("wallet")]
             public string wallet { get; set; }
+
+            [JsonProperty("updatedAt")]
+            public System.DateTime updatedAt { get; set; }
 
             [JsonProperty("type")]
             public string type { get; set; }

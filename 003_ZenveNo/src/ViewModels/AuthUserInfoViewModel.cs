@@ -257,6 +257,20 @@ namespace ZenveNo.ViewModels
 
 
 
+        public AuthUserInfoViewModel(MainViewModel screen)
+        {
+            mainViewModel = screen;
+            HostScreen = screen;
+            accounts_count = new ObservableCollectionExtended<IntClass>
+            {
+                new IntClass { count = 3 }, new IntClass { count = 10 }, new IntClass { count = 30 }, new IntClass { count = 200 }
+            };
+            renew_days = new ObservableCollectionExtended<IntClass>
+            {
+                new IntClass { count = 15 }, new IntClass { count = 30 }, new IntClass { count = 60 }, new IntClass { count = 90 }
+            };
+        }
+
         /// <summary>
         /// Clears the stored user and returns to the signed-out entry screen.
         /// </summary>

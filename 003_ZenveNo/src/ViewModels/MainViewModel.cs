@@ -25,7 +25,7 @@ using NLog;
 using ZenveNo.Util;
 using static Translator;
 using static sSetting;
-using static LocalPath;
+using static ZenveNo.LocalPath;
 using Async = System.Threading.Tasks.Task;
 using ZenveNo.Views;
 using NetCoreAudio;
@@ -635,7 +635,7 @@ namespace ZenveNo.ViewModels
             {
                 // Fire and forget: the notice is shown when checkmobile returns and does not
                 // report its outcome. Results go to the account's sends log.
-                SelectedAccount.Account.checkmobile(SelectedAccount.Account.SendsLogAdd, checkAllSales: true);
+                SelectedAccount.Account.checkmobile(SelectedAccount.Account.SendsLogAdd, confirm_all: true);
                 SystemTray.Notifi(GetText("We sent a request for confirmation of all trades. See logs section."), false);
             });
         }

@@ -1,5 +1,4 @@
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using System.Threading.Tasks;
 using xNet;
 using ZenveNo.Contexts;

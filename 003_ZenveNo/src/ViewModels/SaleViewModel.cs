@@ -1,5 +1,4 @@
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;

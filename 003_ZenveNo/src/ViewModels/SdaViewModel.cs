@@ -1,6 +1,5 @@
 using Avalonia;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 using SteamAuth;
 using System;
 using System.Threading.Tasks;
@@ -18,11 +17,11 @@ namespace ZenveNo.ViewModels
         // The unique identifier to determine the URL path for this VM.
         public string UrlPathSegment { get; } = "SdaViewModel";
 
-        [Reactive]
-        public string guardCode { get; set; } = Translator.GetText("Loading");
+        string _guardCode = Translator.GetText("Loading");
+        public string guardCode { get => _guardCode; set => this.RaiseAndSetIfChanged(ref _guardCode, value); }
 
-        [Reactive]
-        public int progress { get; set; } = 30;
+        int _progress = 30;
+        public int progress { get => _progress; set => this.RaiseAndSetIfChanged(ref _progress, value); }
 
         public bool auto_accept
         {
@@ -40,7 +39,7 @@ namespace ZenveNo.ViewModels
         {
             try
             {
-                await AvaloniaLocator.Current.GetService<Avalonia.Input.Platform.IClipboard>().SetTextAsync(guardCode);
+                await ((Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)Application.Current.ApplicationLifetime).MainWindow.Clipboard.SetTextAsync(guardCode);
                 SystemTray.Notifi(Translator.GetText("Guard Code was successfully copied!"), false);
             }
             catch(Exception ex)

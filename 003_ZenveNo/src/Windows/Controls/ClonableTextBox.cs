@@ -9,9 +9,9 @@ namespace ZenveNo.Windows.Controls
         {
             // Exact match only, so Ctrl+Shift+C and other combinations still reach the base
             // handler.
-            if (e.Key == Key.C && e.Modifiers == InputModifiers.Control)
+            if (e.Key == Key.C && e.KeyModifiers == KeyModifiers.Control)
             {
-                Application.Current.Clipboard.SetTextAsync(SelectedText);
+                Avalonia.Controls.TopLevel.GetTopLevel(this)?.Clipboard?.SetTextAsync(SelectedText);
                 e.Handled = true;
                 return;
             }

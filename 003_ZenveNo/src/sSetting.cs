@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DynamicData.Binding;
+using Newtonsoft.Json;
+using NLog;
+using ReactiveUI;
+using SteamAuth;
+using ZenveNo;
+using ZenveNo.Contexts;
+
+/// <summary>
+/// The program's shared state and its settings file (settings.json in the data folder): the
+/// stored choices, the bot name and the accounts.
+/// </summary>
+public static class sSetting
+{
+    /// <summary>The stored choices.</summary>
+    public class Setting
+    {
+        public double timeout_sales_timer { get; set; } = 60000;
+        public bool set_for_max_price { get; set; }
+        public int limit_one_req { get; set; } = 100;
+        public bool use_mass_info { get; set; } = true;
+        public long sales_step { get; set; } = 1;
+        public long sales_step_max { get; set; } = 10;
+        public bool enable_site_translation { get; set; }
+        public Site SelectedSite { get; set; } = Site.Russian;
+        public string language { get; set; }
+        public string currency { get; set; }
+        public int steam_setting { get; set; }
+        /// <summary>The price server's address; the default is the one the program names.</summary>
+        public string price_server { get; set; } = "http://203.0.113.10:6152";
+    }
+
+    public class AuthUser
+    {
+        public string username { get; set; }
+        public string password { get; set; }
+        public string hwid { get; set; }
+        public DateTime paid_time { get; set; }
+        public int paid_accounts_count { get; set; }
+        public bool paid { get; set; }
+    }
+
+    public class CheckAuthUserResponse
+    {
+        public bool success { get; set; }
+        public string message { get; set; }
+    }
+
+    public class ResponseRegisterAuth
+    {
+        public class Data
+        {
+            public string username { get; set; }
+            public string password { get; set; }
+        }
+
+        public bool success { get; set; }
+        public string msg { get; set; }
+        public Data data { get; set; }
+    }
+
+    public class _WindowSettings : ReactiveObject
+    {
+        double _min_width = 530, _max_width = 530, _min_height = 270, _max_height = 270;
+        public double min_width { get => _min_width; set => this.RaiseAndSetIfChanged(ref _min_width, value); }
+        public double max_width { get => _max_width; set => this.RaiseAndSetIfChanged(ref _max_width, value); }
+        public double min_height { get => _min_height; set => this.RaiseAndSetIfChanged(ref _min_height, value); }
+        public double max_height { get => _max_height; set => this.RaiseAndSetIfChanged(ref _max_height, value); }
+    }
+
+    public class _SelectedAccount : ReactiveObject
+    {
+        Account _Account;
+        public Account Account { get => _Account; set => this.RaiseAndSetIfChanged(ref _Account, value); }
+    }
+
+    /// <summary>What settings.json holds.</summary>
+    class SettingFile
+    {
+        public Setting setting { get; set; }
+        public string bot_name { get; set; }
+        public bool use_individual_timeount { get; set; }
+        public double timeout_sales_timer { get; set; }
+        public bool edit_only_min_price_set { get; set; }
+        public List<Account> Accounts { get; set; }
+    }
+
+    public static Setting setting = new Setting();
+    public static AuthUser auth_user = new AuthUser();
+    public static ObservableCollectionExtended<Account> Accounts = new ObservableCollectionExtended<Account>();
+    public static _SelectedAccount SelectedAccount = new _SelectedAccount();
+    public static _WindowSettings WindowSettings = new _WindowSettings();
+    public static bool isBot = Path.GetFileNameWithoutExtension(Environment.ProcessPath ?? "") == "DrasavoBot";
+    public static string bot_name;
+    public static bool use_individual_timeount;
+    public static double timeout_sales_timer = 60000;
+    public static bool edit_only_min_price_set;
+    public static Dictionary<string, SalePorogInfo> Sales = new Dictionary<string, SalePorogInfo>();
+    public static Dictionary<string, decimal> exchange_rates = new Dictionary<string, decimal>();
+    public static Logger logger = LogManager.GetLogger("sSetting");
+    public static System.Timers.Timer SteamLoader_timer = new System.Timers.Timer();
+    public static WebSocket4Net.WebSocket websocket;
+    public static Manifest manifest = new Manifest();
+
+    static readonly Dictionary<string, PriceInfo> prices = new Dictionary<string, PriceInfo>();
+    static readonly object fileLock = new object();
+
+    static string SettingPath => Path.Combine(LocalPath.localFolder, "settings.json");
+
+    /// <summary>The one PriceInfo of an item, its Steam and Buff prices taken from SteamPrice.</summary>
+    public static PriceInfo GetPriceInfo(string name)
+    {
+        lock (prices)
+        {
+            if (!prices.TryGetValue(name, out var info))
+            {
+                info = new PriceInfo(name);
+                prices.Add(name, info);
+            }
+            info.steam_price = SteamPrice.GetSteamPrice(name);
+            info.buff_price = SteamPrice.GetBuffPrice(name);
+            return info;
+        }
+    }
+
+    /// <summary>Reads settings.json (a missing file keeps the defaults) and the stored price limits.</summary>
+    public static void LoadSetting()
+    {
+        try
+        {
+            if (File.Exists(SettingPath))
+            {
+                var file = JsonConvert.DeserializeObject<SettingFile>(File.ReadAllText(SettingPath));
+                setting = file.setting ?? new Setting();
+                bot_name = file.bot_name;
+                use_individual_timeount = file.use_individual_timeount;
+                timeout_sales_timer = file.timeout_sales_timer;
+                edit_only_min_price_set = file.edit_only_min_price_set;
+                Accounts.Load(file.Accounts ?? new List<Account>());
+                SelectedAccount.Account = Accounts.FirstOrDefault();
+            }
+            using (var db = new DataBase())
+            {
+                lock (Sales)
+                {
+                    Sales = db.Sales.ToDictionary(x => x.id);
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            logger.Error(ex, "LoadSetting");
+        }
+    }
+
+    public static void SaveSetting()
+    {
+        lock (fileLock)
+        {
+            Directory.CreateDirectory(LocalPath.localFolder);
+            File.WriteAllText(SettingPath, JsonConvert.SerializeObject(new SettingFile
+            {
+                setting = setting,
+                bot_name = bot_name,
+                use_individual_timeount = use_individual_timeount,
+                timeout_sales_timer = timeout_sales_timer,
+                edit_only_min_price_set = edit_only_min_price_set,
+                Accounts = Accounts.ToList()
+            }, Formatting.Indented));
+        }
+    }
+
+    public static Task<CheckAuthUserResponse> CheckAuthUser() => throw new NotImplementedException("Bot mode (DrasavoBot): identity, the licence screens, account limits");
+
+    public static void LogoutAuthUser() => throw new NotImplementedException("Bot mode (DrasavoBot): identity, the licence screens, account limits");
+
+    public static void LoadAuthUserFromFile() => throw new NotImplementedException("Bot mode (DrasavoBot): identity, the licence screens, account limits");
+
+    public static void wsOpen() => throw new NotImplementedException("Purchases: buying items on the marketplace");
+
+    public static void ping_wss() => throw new NotImplementedException("Purchases: buying items on the marketplace");
+}
