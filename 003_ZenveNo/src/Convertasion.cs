@@ -86,7 +86,7 @@ namespace ZenveNo
         {
             try
             {
-                LoadCurrencys().Wait();
+                Task.Run(LoadCurrencys).Wait();
             }
             catch (Exception ex)
             {

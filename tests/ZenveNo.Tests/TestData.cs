@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
+using Avalonia.Threading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,6 +19,25 @@ namespace ZenveNo.Tests
         {
             Directory.CreateDirectory(root);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
+        }
+
+        /// <summary>Points the price server at the stand-in, in the settings file the program reads at start.</summary>
+        public static void UseStandIns()
+        {
+            sSetting.setting.price_server = "http://127.0.0.1";
+            sSetting.SaveSetting();
+        }
+
+        /// <summary>Runs the UI thread's jobs until the condition holds (10 s at most).</summary>
+        public static void RunUntil(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
+            {
+                Dispatcher.UIThread.RunJobs();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(condition(), "timed out");
         }
     }
 }

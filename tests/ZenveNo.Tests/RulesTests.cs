@@ -1,0 +1,53 @@
+using System.Linq;
+using Xunit;
+
+namespace ZenveNo.Tests
+{
+    /// <summary>The conversion and translation rules that every screen shows amounts and texts through.</summary>
+    public class RulesTests
+    {
+        [Fact]
+        public void AmountsAreKeptInDollarsAndShownInTheChosenCurrency()
+        {
+            var saved = sSetting.setting.currency;
+            try
+            {
+                Convertasion.currencies.Single(c => c.name == "EUR").rate = 0.92;
+                Convertasion.SetCurrency("EUR");
+                Assert.Equal(9.2, Convertasion.ToCurrency(10));
+                Assert.Equal(10, Convertasion.CurToDol(9.2), 9);
+                // Typed text is read with either decimal separator.
+                Assert.Equal(12.5, Convertasion.ToDouble("12,5"));
+                Assert.Equal(12.5, Convertasion.ToDouble(" 12.5 "));
+
+                Convertasion.SetCurrency("XYZ");
+                Assert.Equal("USD", Convertasion.GetCurrency().name);
+            }
+            finally
+            {
+                Convertasion.SetCurrency(saved);
+            }
+        }
+
+        [Fact]
+        public void TextsAreTranslatedAndUnknownOnesStayAsWritten()
+        {
+            var saved = sSetting.setting.language;
+            try
+            {
+                Translator.Init();
+                Translator.SetLanguage("Russian");
+                Assert.Equal("Загрузка", Translator.GetText("Loading"));
+                Assert.Equal("Загрузка", Translator.GetText("Loading", "ZenveNo.Views.SdaView"));
+                Assert.Equal("No such text", Translator.GetText("No such text"));
+
+                Translator.SetLanguage("English");
+                Assert.Equal("Loading", Translator.GetText("Loading"));
+            }
+            finally
+            {
+                Translator.SetLanguage(saved);
+            }
+        }
+    }
+}
