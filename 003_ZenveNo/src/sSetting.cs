@@ -105,7 +105,7 @@ public static class sSetting
     public static Logger logger = LogManager.GetLogger("sSetting");
     public static System.Timers.Timer SteamLoader_timer = new System.Timers.Timer();
     public static WebSocket4Net.WebSocket websocket;
-    public static Manifest manifest = new Manifest();
+    public static Manifest manifest = new Manifest { Folder = Path.Combine(LocalPath.localFolder, "maFiles") };
 
     static readonly Dictionary<string, PriceInfo> prices = new Dictionary<string, PriceInfo>();
     static readonly object fileLock = new object();

@@ -1,10 +1,16 @@
 // Stand-in for the SteamAuth library (the fork this program uses), which no registry serves.
 // Only the members the program calls; guard codes and confirmations work against the Steam stand-in.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace SteamAuth
 {
@@ -38,9 +44,61 @@ namespace SteamAuth
             return result.ToString();
         }
 
-        public Confirmation[] FetchConfirmations() => throw new NotImplementedException("Add a Steam account, keep its session, and the guard-code screen");
+        /// <summary>The confirmations waiting on steamcommunity.com, asked for with the session and the identity secret.</summary>
+        public Confirmation[] FetchConfirmations()
+        {
+            long time = TimeAligner.GetSteamTime();
+            string url = "https://steamcommunity.com/mobileconf/getlist?" + ConfirmationQuery(time, "conf");
+            var answer = JObject.Parse(Send(new HttpRequestMessage(HttpMethod.Get, url)));
+            if (answer.Value<bool?>("needauth") == true) throw new Exception("Session expired (WGTokenExpired)");
+            if (answer.Value<bool>("success") != true) throw new Exception("Confirmations were refused: " + answer.Value<string>("message"));
+            return answer["conf"].Select(x => new Confirmation
+            {
+                ID = ulong.Parse((string)x["id"]),
+                Key = ulong.Parse((string)x["nonce"]),
+                Creator = ulong.Parse((string)x["creator_id"])
+            }).ToArray();
+        }
 
-        public bool AcceptMultipleConfirmations(Confirmation[] confs) => throw new NotImplementedException("Add a Steam account, keep its session, and the guard-code screen");
+        public bool AcceptMultipleConfirmations(Confirmation[] confs)
+        {
+            if (confs.Length == 0) return true;
+            long time = TimeAligner.GetSteamTime();
+            var form = ConfirmationQuery(time, "allow") + "&op=allow" +
+                       string.Concat(confs.Select(x => "&cid[]=" + x.ID + "&ck[]=" + x.Key));
+            var request = new HttpRequestMessage(HttpMethod.Post, "https://steamcommunity.com/mobileconf/multiajaxop")
+            {
+                Content = new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded")
+            };
+            return JObject.Parse(Send(request)).Value<bool>("success");
+        }
+
+        string ConfirmationQuery(long time, string tag)
+        {
+            return "p=" + Uri.EscapeDataString(DeviceID ?? "") + "&a=" + Session.SteamID + "&k=" + Uri.EscapeDataString(ConfirmationKey(time, tag)) +
+                   "&t=" + time + "&m=react&tag=" + tag;
+        }
+
+        string ConfirmationKey(long time, string tag)
+        {
+            byte[] timeBytes = BitConverter.GetBytes(time);
+            if (BitConverter.IsLittleEndian) Array.Reverse(timeBytes);
+            byte[] data = timeBytes.Concat(Encoding.UTF8.GetBytes(tag)).ToArray();
+            return Convert.ToBase64String(new HMACSHA1(Convert.FromBase64String(IdentitySecret)).ComputeHash(data));
+        }
+
+        /// <summary>Sends with the session's cookies (and proxy), giving the answer's text.</summary>
+        string Send(HttpRequestMessage request)
+        {
+            var handler = new HttpClientHandler { UseCookies = false };
+            if (!string.IsNullOrEmpty(Session.proxy))
+            {
+                handler.Proxy = new WebProxy((Session.proxy_type == 1 ? "socks5://" : "http://") + Session.proxy);
+            }
+            using var client = new HttpClient(handler);
+            request.Headers.Add("Cookie", "sessionid=" + Session.SessionID + "; steamLoginSecure=" + Session.SteamLoginSecure);
+            return client.Send(request).Content.ReadAsStringAsync().Result;
+        }
     }
 
     public class SessionData
@@ -68,16 +126,44 @@ namespace SteamAuth
         public ulong Creator { get; set; }
     }
 
+    /// <summary>Steam's time: the local clock corrected once by Steam's QueryTime answer.</summary>
     public static class TimeAligner
     {
-        public static long GetSteamTime() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        static long? difference;
 
-        public static Task<long> GetSteamTimeAsync() => Task.FromResult(GetSteamTime());
+        public static long GetSteamTime() => GetSteamTimeAsync().Result;
+
+        public static async Task<long> GetSteamTimeAsync()
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            if (difference == null)
+            {
+                try
+                {
+                    using var client = new HttpClient();
+                    var answer = await client.PostAsync("https://api.steampowered.com/ITwoFactorService/QueryTime/v0001", new StringContent("steamid=0", Encoding.UTF8, "application/x-www-form-urlencoded")).ConfigureAwait(false);
+                    difference = long.Parse((string)JObject.Parse(await answer.Content.ReadAsStringAsync().ConfigureAwait(false))["response"]["server_time"]) - now;
+                }
+                catch (Exception)
+                {
+                    return now;
+                }
+            }
+            return now + difference.Value;
+        }
     }
 
-    /// <summary>The guard files (maFiles) kept in a folder.</summary>
+    /// <summary>The guard files (maFiles): one JSON file per account in Folder.</summary>
     public class Manifest
     {
-        public bool SaveAccount(SteamGuardAccount account, bool encrypt) => throw new NotImplementedException("Add a Steam account, keep its session, and the guard-code screen");
+        public string Folder { get; set; }
+
+        public bool SaveAccount(SteamGuardAccount account, bool encrypt)
+        {
+            Directory.CreateDirectory(Folder);
+            string name = account.Session?.SteamID > 0 ? account.Session.SteamID.ToString() : account.AccountName;
+            File.WriteAllText(Path.Combine(Folder, name + ".maFile"), JsonConvert.SerializeObject(account));
+            return true;
+        }
     }
 }

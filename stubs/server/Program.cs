@@ -28,5 +28,8 @@ var app = builder.Build();
 app.UseWebSockets();
 Vendor.Map(app, state);
 Rates.Map(app, state);
-app.MapGet("/", (HttpContext context) => $"stand-in for {context.Request.Host.Host}\n");
+SteamLogin.Map(app, state);
+SteamCommunity.Map(app, state);
+app.MapGet("/", (HttpContext context) => $"stand-in for {context.Request.Host.Host}\n")
+    .RequireHost("drasavo.com", "wssx.drasavo.com", "bot-vendor.example", "pretixe.com", "api.steampowered.com", "login.steampowered.com");
 app.Run();

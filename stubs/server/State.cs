@@ -18,6 +18,10 @@ public class SteamAccount
     public string shared_secret { get; set; }
     public string identity_secret { get; set; }
     public List<SteamItem> items { get; set; } = new();
+    /// <summary>The Web API key, once registered on the dev/apikey page.</summary>
+    public string api_key { get; set; }
+    /// <summary>The trade link token others need to send this account offers.</summary>
+    public string trade_token { get; set; }
 }
 
 public class MarketUser
@@ -37,6 +41,50 @@ public class State
 
     /// <summary>Transfer sums the vendor was told of, per username.</summary>
     public Dictionary<string, long> transfers { get; } = new();
+
+    /// <summary>Mobile confirmations waiting for their account's authenticator.</summary>
+    public List<Confirmation> confirmations { get; } = new();
+
+    /// <summary>An accepted confirmation releases what waited for it.</summary>
+    public void Confirm(Confirmation confirmation)
+    {
+        confirmation.accepted = true;
+    }
+
+    /// <summary>Issued Steam tokens (JWTs whose sub is the steamid) and their accounts.</summary>
+    readonly Dictionary<string, SteamAccount> tokens = new();
+
+    public string NewToken(SteamAccount account, string kind)
+    {
+        static string Part(object value) => Convert.ToBase64String(JsonSerializer.SerializeToUtf8Bytes(value)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        var token = Part(new { typ = "JWT", alg = "none" }) + "." +
+                    Part(new { sub = account.steamid, aud = new[] { kind }, exp = DateTimeOffset.UtcNow.AddDays(1).ToUnixTimeSeconds(), jti = Guid.NewGuid().ToString("N") }) + ".stand-in";
+        lock (tokens) tokens[token] = account;
+        return token;
+    }
+
+    public SteamAccount TokenOwner(string token)
+    {
+        lock (tokens) return token != null && tokens.TryGetValue(token, out var account) ? account : null;
+    }
+
+    /// <summary>Tokens a session dropped (the Steam stand-in's way to end a login).</summary>
+    public void DropTokens(string steamid)
+    {
+        lock (tokens)
+            foreach (var token in tokens.Where(x => x.Value.steamid == steamid).Select(x => x.Key).ToList())
+                tokens.Remove(token);
+    }
+
+    /// <summary>The account signed in by the request's steamLoginSecure cookie, or null.</summary>
+    public SteamAccount CommunityUser(HttpContext context)
+    {
+        var cookie = context.Request.Cookies["steamLoginSecure"];
+        if (string.IsNullOrEmpty(cookie)) return null;
+        var parts = Uri.UnescapeDataString(cookie).Split("||");
+        var account = parts.Length == 2 ? TokenOwner(parts[1]) : null;
+        return account != null && account.steamid == parts[0] ? account : null;
+    }
 
     public static State Load(string path) => JsonSerializer.Deserialize<State>(File.ReadAllText(path));
 }

@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Avalonia.Threading;
 using Xunit;
+using ZenveNo.ViewModels;
+using ZenveNo.Views;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -12,6 +14,9 @@ namespace ZenveNo.Tests
     /// <summary>Gives the whole test run one scratch data folder (LocalPath.localFolder lies under XDG_DATA_HOME).</summary>
     static class TestData
     {
+        public static readonly (string login, string password, string shared_secret, string identity_secret, string steamid) alice =
+            ("alice_trader", "alice-pass-1", "qsbmWKIUKAb7tQKA+vFH/b/i+ow=", "KJUj+m2vmC0TeHK0M+wMUL7BH0Q=", "76561198000000001");
+
         public static readonly string root = Path.Combine(Path.GetTempPath(), "zenveno-tests-" + Guid.NewGuid().ToString("N"));
 
         [ModuleInitializer]
@@ -21,9 +26,14 @@ namespace ZenveNo.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", root);
         }
 
-        /// <summary>Points the price server at the stand-in, in the settings file the program reads at start.</summary>
+        /// <summary>
+        /// A first start: no accounts, and the price server pointed at the stand-in in the settings
+        /// file the program reads at start.
+        /// </summary>
         public static void UseStandIns()
         {
+            sSetting.Accounts.Clear();
+            sSetting.SelectedAccount.Account = null;
             sSetting.setting.price_server = "http://127.0.0.1";
             sSetting.SaveSetting();
         }
@@ -38,6 +48,13 @@ namespace ZenveNo.Tests
                 System.Threading.Thread.Sleep(20);
             }
             Assert.True(condition(), "timed out");
+        }
+
+        /// <summary>The program started as a user starts it (window and all), on a first start.</summary>
+        public static MainWindowViewModel Start()
+        {
+            UseStandIns();
+            return (MainWindowViewModel)new MainWindow().DataContext;
         }
     }
 }

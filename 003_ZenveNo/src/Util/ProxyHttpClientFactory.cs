@@ -6,7 +6,8 @@ using MihaZupan;
 namespace ZenveNo.Util {
     /// <summary>
     /// Flurl's HTTP handler with the account's proxy (type 0 http, 1 socks5; "host:port" or
-    /// "host:port:user:password"), redirects as asked, and cookies off so the program's own jar rules.
+    /// "host:port:user:password") and redirects as asked. The handler keeps its cookie container on:
+    /// Flurl 2.4 fills the client's Cookies (the program's own jar) from it.
     /// </summary>
     public class ProxyHttpClientFactory : DefaultHttpClientFactory {
         readonly string proxy;
@@ -22,7 +23,6 @@ namespace ZenveNo.Util {
         public override HttpMessageHandler CreateMessageHandler() {
             var handler = new HttpClientHandler {
                 AllowAutoRedirect = allowAutoRedirect,
-                UseCookies = false,
                 AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate
             };
             if (!string.IsNullOrEmpty(proxy)) {
