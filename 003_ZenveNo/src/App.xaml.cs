@@ -17,6 +17,7 @@ namespace ZenveNo
         public override void Initialize()
         {
             AvaloniaXamlLoader.Load(this);
+            foreach (var style in Styles) ZenveNo.Styles.StyleTemplates.Apply(style);
             Locator.CurrentMutable.RegisterViewsForViewModels(Assembly.GetExecutingAssembly());
         }
 

@@ -26,9 +26,14 @@ public class SteamAccount
 
 public class MarketUser
 {
+    public string id { get; set; }
     public string steamid { get; set; }
     /// <summary>Thousandths of a dollar.</summary>
     public long balance { get; set; }
+    public string key { get; set; }
+    public string steam_api { get; set; }
+    public string tradelink { get; set; }
+    public string referred_by { get; set; }
 }
 
 public class State
@@ -41,6 +46,32 @@ public class State
 
     /// <summary>Transfer sums the vendor was told of, per username.</summary>
     public Dictionary<string, long> transfers { get; } = new();
+
+    /// <summary>Marketplace sign-in sessions (the drasavo_session cookie).</summary>
+    public Dictionary<string, MarketUser> market_sessions { get; } = new();
+
+    /// <summary>The marketplace's one user of a steamid, made on first sign-in.</summary>
+    public MarketUser MarketUser(string steamid)
+    {
+        lock (drasavo)
+        {
+            var user = drasavo.FirstOrDefault(x => x.steamid == steamid);
+            if (user == null) drasavo.Add(user = new MarketUser { steamid = steamid });
+            user.id ??= "u" + steamid[^6..];
+            return user;
+        }
+    }
+
+    public MarketUser SessionUser(HttpContext context)
+    {
+        var session = context.Request.Cookies["drasavo_session"];
+        lock (market_sessions) return session != null && market_sessions.TryGetValue(session, out var user) ? user : null;
+    }
+
+    public MarketUser KeyUser(string key)
+    {
+        lock (drasavo) return string.IsNullOrEmpty(key) ? null : drasavo.FirstOrDefault(x => x.key == key);
+    }
 
     /// <summary>Mobile confirmations waiting for their account's authenticator.</summary>
     public List<Confirmation> confirmations { get; } = new();

@@ -66,7 +66,7 @@ namespace ZenveNo.ViewModels
             }
         }
 
-        Updater updater
+        public Updater updater
         {
              get
             {
@@ -77,7 +77,7 @@ namespace ZenveNo.ViewModels
         /// <summary>
         /// The prefix depends on bot mode. The number comes from Updater.version in both cases.
         /// </summary>
-        string version
+        public string version
         {
             get
             {
