@@ -77,6 +77,20 @@ public static class Drasavo
             return Results.Json(new { success = true });
         });
 
+        v1.MapGet("/transfer-money", (string api, string steam_id, long amount) =>
+        {
+            var user = state.KeyUser(api);
+            if (user == null) return Results.Json(new { success = false, msg = "Wrong api key" });
+            var target = state.MarketUser(steam_id);
+            lock (state.drasavo)
+            {
+                if (amount <= 0 || amount > user.balance) return Results.Json(new { success = false, msg = "Not enough balance" });
+                user.balance -= amount;
+                target.balance += amount;
+            }
+            return Results.Json(new { success = true });
+        });
+
         v1.MapGet("/im-reffered-by", (string api, string code, string login) =>
         {
             var user = state.KeyUser(api);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Avalonia.Threading;
 using Xunit;
@@ -16,6 +17,8 @@ namespace ZenveNo.Tests
     {
         public static readonly (string login, string password, string shared_secret, string identity_secret, string steamid) alice =
             ("alice_trader", "alice-pass-1", "qsbmWKIUKAb7tQKA+vFH/b/i+ow=", "KJUj+m2vmC0TeHK0M+wMUL7BH0Q=", "76561198000000001");
+        public static readonly (string login, string password, string shared_secret, string identity_secret, string steamid) bob =
+            ("bob_buyer", "bob-pass-2", "GJSW1Juw6vYfsKRNZeONI+SMEPo=", "w9tvJWjsP/tr4J1VemqJv9IhgLk=", "76561198000000002");
 
         public static readonly string root = Path.Combine(Path.GetTempPath(), "zenveno-tests-" + Guid.NewGuid().ToString("N"));
 
@@ -48,6 +51,14 @@ namespace ZenveNo.Tests
                 System.Threading.Thread.Sleep(20);
             }
             Assert.True(condition(), "timed out");
+        }
+
+        /// <summary>Adds a seeded Steam account through the add-account screen, as a user does.</summary>
+        public static async System.Threading.Tasks.Task<Account> Add(MainWindowViewModel window, (string login, string password, string shared_secret, string identity_secret, string steamid) seed)
+        {
+            var screen = new AddAccountViewModel(window) { login = seed.login, password = seed.password, shared_secret = seed.shared_secret, identity_secret = seed.identity_secret };
+            Assert.True(await screen.Add());
+            return sSetting.Accounts.Last();
         }
 
         /// <summary>The program started as a user starts it (window and all), on a first start.</summary>
