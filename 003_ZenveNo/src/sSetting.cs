@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DynamicData.Binding;
+using Flurl.Http;
 using Newtonsoft.Json;
 using NLog;
 using ReactiveUI;
@@ -175,11 +176,67 @@ public static class sSetting
         }
     }
 
-    public static Task<CheckAuthUserResponse> CheckAuthUser() => throw new NotImplementedException("Bot mode (DrasavoBot): identity, the licence screens, account limits");
+    static string AuthUserPath => Path.Combine(LocalPath.localFolder, "auth_user.json");
 
-    public static void LogoutAuthUser() => throw new NotImplementedException("Bot mode (DrasavoBot): identity, the licence screens, account limits");
+    /// <summary>This machine's id: a hash of its machine and user names.</summary>
+    static string Hwid => Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName + "|" + Environment.UserName)))[..32];
 
-    public static void LoadAuthUserFromFile() => throw new NotImplementedException("Bot mode (DrasavoBot): identity, the licence screens, account limits");
+    /// <summary>What the vendor's licence service answers about a user.</summary>
+    class AuthUserAnswer : CheckAuthUserResponse
+    {
+        public DateTime paid_time { get; set; }
+        public int paid_accounts_count { get; set; }
+        public bool paid { get; set; }
+    }
+
+    /// <summary>
+    /// Asks the vendor's licence service about the stored user from this machine. Only an accepted
+    /// answer binds the user here (hwid) with its paid state; any other answer clears them.
+    /// </summary>
+    public static async Task<CheckAuthUserResponse> CheckAuthUser()
+    {
+        AuthUserAnswer answer;
+        try
+        {
+            answer = string.IsNullOrEmpty(auth_user.username)
+                ? new AuthUserAnswer()
+                : await (Updater.app_domain + "auth/CheckUser/").PostJsonAsync(new { auth_user.username, auth_user.password, hwid = Hwid }).ReceiveJson<AuthUserAnswer>();
+        }
+        catch (Exception ex)
+        {
+            logger.Error(ex, "CheckAuthUser");
+            answer = new AuthUserAnswer { message = ex.Message };
+        }
+        auth_user.hwid = answer.success ? Hwid : null;
+        auth_user.paid = answer.success && answer.paid;
+        auth_user.paid_time = answer.success ? answer.paid_time : default;
+        auth_user.paid_accounts_count = answer.success ? answer.paid_accounts_count : 0;
+        if (answer.success)
+        {
+            File.WriteAllText(AuthUserPath, JsonConvert.SerializeObject(auth_user));
+        }
+        return answer;
+    }
+
+    public static void LogoutAuthUser()
+    {
+        auth_user.username = auth_user.password = auth_user.hwid = null;
+        auth_user.paid = false;
+        auth_user.paid_time = default;
+        auth_user.paid_accounts_count = 0;
+        File.Delete(AuthUserPath);
+    }
+
+    /// <summary>The user signed in before (its name and password); the licence itself is checked again.</summary>
+    public static void LoadAuthUserFromFile()
+    {
+        if (File.Exists(AuthUserPath))
+        {
+            var stored = JsonConvert.DeserializeObject<AuthUser>(File.ReadAllText(AuthUserPath));
+            auth_user.username = stored.username;
+            auth_user.password = stored.password;
+        }
+    }
 
     public static void wsOpen() => throw new NotImplementedException("Purchases: buying items on the marketplace");
 

@@ -61,11 +61,13 @@ namespace ZenveNo.Tests
             return sSetting.Accounts.Last();
         }
 
-        /// <summary>The program started as a user starts it (window and all), on a first start.</summary>
+        /// <summary>The program started as a user starts it (window and all), on a first start, up to its first screen.</summary>
         public static MainWindowViewModel Start()
         {
             UseStandIns();
-            return (MainWindowViewModel)new MainWindow().DataContext;
+            var window = (MainWindowViewModel)new MainWindow().DataContext;
+            RunUntil(() => window.Router.NavigationStack.Count > 0);
+            return window;
         }
     }
 }
