@@ -44,6 +44,10 @@ public class State
     public Dictionary<string, double> steam_prices { get; set; } = new();
     public Dictionary<string, double> buff_prices { get; set; } = new();
 
+    /// <summary>The version the vendor offers, and the folder its archive is made from.</summary>
+    public string latest_version { get; set; } = "1.0.1.0";
+    public string update_folder { get; set; }
+
     /// <summary>Transfer sums the vendor was told of, per username.</summary>
     public Dictionary<string, long> transfers { get; } = new();
 
@@ -117,5 +121,10 @@ public class State
         return account != null && account.steamid == parts[0] ? account : null;
     }
 
-    public static State Load(string path) => JsonSerializer.Deserialize<State>(File.ReadAllText(path));
+    public static State Load(string path)
+    {
+        var state = JsonSerializer.Deserialize<State>(File.ReadAllText(path));
+        state.update_folder = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), "update");
+        return state;
+    }
 }

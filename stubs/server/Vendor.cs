@@ -38,6 +38,23 @@ public static class Vendor
             return Results.Json(new { success = true });
         }).RequireHost(host);
 
+        // Updates: the latest version (the stand-in's control sets it) and an archive of stubs/update/.
+        app.MapGet("/updater/Version/", () => Results.Json(new { version = state.latest_version })).RequireHost(host);
+
+        app.MapPost("/stand-in/version", (string value) =>
+        {
+            state.latest_version = value;
+            return Results.Json(new { success = true });
+        }).RequireHost(host);
+
+        app.MapGet("/updater/Download/", () =>
+        {
+            var zip = new MemoryStream();
+            System.IO.Compression.ZipFile.CreateFromDirectory(state.update_folder, zip);
+            zip.Position = 0;
+            return Results.File(zip, "application/zip", "update.zip");
+        }).RequireHost(host);
+
         app.MapMethods("/auth/{**action}", new[] { "GET", "POST" }, () =>
             Results.Json(new { success = false, msg = "Licence service unavailable", message = "Licence service unavailable" }))
             .RequireHost(host);
