@@ -277,7 +277,7 @@ namespace ZenveNo
                 AccountLogger.Error(e, "CheckAllItems");
             }
         }
-        private async Task GetHistory()
+        public async Task GetHistory()
         {
             // Nothing is requested without an API key.
             if (string.IsNullOrEmpty(drasavo_api) == false)

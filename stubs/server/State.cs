@@ -51,6 +51,23 @@ public class State
     /// <summary>Transfer sums the vendor was told of, per username.</summary>
     public Dictionary<string, long> transfers { get; } = new();
 
+    /// <summary>Every user's listings on the marketplace.</summary>
+    public List<Listing> listings { get; } = new();
+
+    public void AddListing(Listing listing)
+    {
+        lock (listings) listings.Add(listing);
+    }
+
+    /// <summary>The user's Steam items that are not listed.</summary>
+    public List<SteamItem> Warehouse(MarketUser user)
+    {
+        var account = steam.FirstOrDefault(x => x.steamid == user.steamid);
+        if (account == null) return new List<SteamItem>();
+        lock (listings) lock (steam)
+            return account.items.Where(x => !listings.Any(l => l.item_id.ToString() == x.assetid)).ToList();
+    }
+
     /// <summary>Marketplace sign-in sessions (the drasavo_session cookie).</summary>
     public Dictionary<string, MarketUser> market_sessions { get; } = new();
 

@@ -19,14 +19,14 @@ namespace ZenveNo.Contexts
         public double min_price
         {
             get { return _min_price; }
-            set { this.RaiseAndSetIfChanged(ref _min_price, value); }
+            set { this.RaiseAndSetIfChanged(ref _min_price, value); Save(); }
         }
 
         double _max_price;
         public double max_price
         {
             get { return _max_price; }
-            set { this.RaiseAndSetIfChanged(ref _max_price, value); }
+            set { this.RaiseAndSetIfChanged(ref _max_price, value); Save(); }
         }
 
         [NotMapped]
@@ -35,6 +35,16 @@ namespace ZenveNo.Contexts
         public int my_send_count { get; set; }
         [NotMapped]
         public double porog { get; set; }
+
+        /// <summary>A changed limit is written at once, as Purchase.count is.</summary>
+        void Save()
+        {
+            using (var db = new DataBase())
+            {
+                db.Sales.Update(this);
+                db.SaveChanges();
+            }
+        }
 
         public SalePorogInfo(string name, string steamid)
         {
