@@ -143,6 +143,7 @@ public static class sSetting
                 timeout_sales_timer = file.timeout_sales_timer;
                 edit_only_min_price_set = file.edit_only_min_price_set;
                 Accounts.Load(file.Accounts ?? new List<Account>());
+                foreach (var account in Accounts) account.LoadPurchases();
                 SelectedAccount.Account = Accounts.FirstOrDefault();
             }
             using (var db = new DataBase())
@@ -238,7 +239,39 @@ public static class sSetting
         }
     }
 
-    public static void wsOpen() => throw new NotImplementedException("Purchases: buying items on the marketplace");
+    /// <summary>
+    /// The marketplace's items websocket (socket.io framing): each listing it announces is offered
+    /// to every account's purchase orders.
+    /// </summary>
+    public static void wsOpen()
+    {
+        var socket = new WebSocket4Net.WebSocket(ZenveNo.Util.LinkGenerator.drasavo_items_wss);
+        socket.MessageReceived += (sender, e) =>
+        {
+            if (!e.Message.StartsWith("42")) return;
+            var message = Newtonsoft.Json.Linq.JArray.Parse(e.Message.Substring(2));
+            if ((string)message[0] != "new-item") return;
+            var item = message[1];
+            foreach (var account in Accounts.ToList())
+            {
+                Task.Run(() => account.BuyListing((long)item["item_id"], (string)item["name"], (long)item["price"]));
+            }
+        };
+        socket.Closed += (sender, e) => websocket = null;
+        socket.Error += (sender, e) => logger.Error(e.Exception, "items websocket");
+        websocket = socket;
+        socket.Open();
+    }
 
-    public static void ping_wss() => throw new NotImplementedException("Purchases: buying items on the marketplace");
+    /// <summary>Keeps the items websocket alive: socket.io's ping every 25 seconds while it is open.</summary>
+    public static void ping_wss()
+    {
+        var timer = new System.Timers.Timer(25000);
+        timer.Elapsed += (sender, e) =>
+        {
+            if (websocket == null) timer.Dispose();
+            else if (websocket.State == WebSocket4Net.WebSocketState.Open) websocket.Send("2");
+        };
+        timer.Start();
+    }
 }

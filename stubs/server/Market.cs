@@ -148,7 +148,8 @@ public static class Market
         v1.MapGet("/search-items-by-name", (HttpContext context, string api) =>
         {
             if (state.KeyUser(api) == null) return WrongKey();
-            var names = context.Request.Query["name"].ToHashSet();
+            // The program sends the names as "names=name=A&name=B&".
+            var names = context.Request.Query["name"].Concat(context.Request.Query["names"].Select(x => x.StartsWith("name=") ? x[5..] : x)).ToHashSet();
             lock (state.listings)
                 return Results.Json(new { success = true, items = state.listings.Where(x => names.Contains(x.name)).Select(x => new { x.name, x.price, selling = true, image = "", x.item_id }) });
         });

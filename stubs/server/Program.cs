@@ -33,6 +33,7 @@ SteamCommunity.Map(app, state);
 SteamOpenId.Map(app, state);
 Drasavo.Map(app, state);
 Market.Map(app, state);
+MarketBuy.Map(app, state);
 app.MapGet("/", (HttpContext context) => $"stand-in for {context.Request.Host.Host}\n")
     .RequireHost("drasavo.com", "wssx.drasavo.com", "bot-vendor.example", "pretixe.com", "api.steampowered.com", "login.steampowered.com");
 app.Run();

@@ -54,9 +54,31 @@ public class State
     /// <summary>Every user's listings on the marketplace.</summary>
     public List<Listing> listings { get; } = new();
 
+    /// <summary>Told of every new listing (the items websocket announces it).</summary>
+    public event Action<Listing> Listed;
+
     public void AddListing(Listing listing)
     {
         lock (listings) listings.Add(listing);
+        Listed?.Invoke(listing);
+    }
+
+    /// <summary>Sales waiting for, or carried by, their Steam trade.</summary>
+    public List<Sold> sold { get; } = new();
+
+    /// <summary>Told of every sale (the seller's trade socket asks for the offer).</summary>
+    public event Action<Sold> SoldItem;
+
+    public Sold Sell(Listing listing, MarketUser buyer, string partner, string token)
+    {
+        var sale = new Sold { listing = listing, buyer = buyer, partner = partner, token = token };
+        lock (sold)
+        {
+            sale.id = 5000 + sold.Count;
+            sold.Add(sale);
+        }
+        SoldItem?.Invoke(sale);
+        return sale;
     }
 
     /// <summary>The user's Steam items that are not listed.</summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using Xunit;
@@ -19,13 +17,6 @@ namespace ZenveNo.Tests
         public SalesTests() => sSetting.setting.timeout_sales_timer = 300;
 
         public void Dispose() => sSetting.setting.timeout_sales_timer = 60000;
-
-        static async Task List(string key, long item_id, long price)
-        {
-            using var client = new HttpClient();
-            var body = new StringContent("{\"items\":[{\"item_id\":" + item_id + ",\"price\":" + price + "}]}", Encoding.UTF8, "application/json");
-            (await client.PostAsync("https://drasavo.com/api/v1/list-items-steam?api=" + key, body)).EnsureSuccessStatusCode();
-        }
 
         [AvaloniaFact]
         public async Task ListRepriceAgainstAnotherSellerAndRemove()
@@ -47,7 +38,7 @@ namespace ZenveNo.Tests
             var ak = alice.Sales_All.Single(x => x.name == AK);
             Assert.Equal(14.2, ak.price);
 
-            await List(bobKey, 2001, 14200);
+            await TestData.List(bobKey, 2001, 14200);
             ak.porog_info.min_price = 10;
             ak.porog_info.max_price = 20;
             alice.check_sales = true;

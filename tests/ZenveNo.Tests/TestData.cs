@@ -61,6 +61,14 @@ namespace ZenveNo.Tests
             return sSetting.Accounts.Last();
         }
 
+        /// <summary>Lists an item as a seller in another program does, straight through the marketplace stand-in.</summary>
+        public static async System.Threading.Tasks.Task List(string key, long item_id, long price)
+        {
+            using var client = new System.Net.Http.HttpClient();
+            var body = new System.Net.Http.StringContent("{\"items\":[{\"item_id\":" + item_id + ",\"price\":" + price + "}]}", System.Text.Encoding.UTF8, "application/json");
+            (await client.PostAsync("https://drasavo.com/api/v1/list-items-steam?api=" + key, body)).EnsureSuccessStatusCode();
+        }
+
         /// <summary>The program started as a user starts it (window and all), on a first start, up to its first screen.</summary>
         public static MainWindowViewModel Start()
         {
