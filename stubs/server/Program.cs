@@ -34,6 +34,13 @@ SteamOpenId.Map(app, state);
 Drasavo.Map(app, state);
 Market.Map(app, state);
 MarketBuy.Map(app, state);
+Trades.Map(app, state);
+// The stand-in's own control, for tests: back to the seed.
+app.MapPost("/stand-in/reset", () =>
+{
+    state.Reset();
+    return Results.Json(new { success = true });
+});
 app.MapGet("/", (HttpContext context) => $"stand-in for {context.Request.Host.Host}\n")
     .RequireHost("drasavo.com", "wssx.drasavo.com", "bot-vendor.example", "pretixe.com", "api.steampowered.com", "login.steampowered.com");
 app.Run();

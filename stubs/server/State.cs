@@ -119,10 +119,47 @@ public class State
     /// <summary>Mobile confirmations waiting for their account's authenticator.</summary>
     public List<Confirmation> confirmations { get; } = new();
 
-    /// <summary>An accepted confirmation releases what waited for it.</summary>
+    /// <summary>An accepted confirmation makes its trade offer active.</summary>
     public void Confirm(Confirmation confirmation)
     {
         confirmation.accepted = true;
+        var offer = FindOffer(confirmation.creator_id);
+        if (offer != null && offer.state == 9)
+        {
+            offer.state = 2;
+            Task.Run(() => OfferActive?.Invoke(offer));
+        }
+    }
+
+    /// <summary>Steam's trade offers.</summary>
+    readonly List<Offer> offers = new();
+    public event Action<Offer> OfferActive;
+    public event Action<string> TradeSocketOpened;
+
+    public void OnTradeSocketOpened(string steamid) => TradeSocketOpened?.Invoke(steamid);
+
+    /// <summary>A new offer waits for its sender's mobile confirmation.</summary>
+    public Offer NewOffer(SteamAccount sender, SteamAccount receiver, List<string> assets, string message)
+    {
+        Offer offer;
+        lock (offers)
+        {
+            offer = new Offer { id = 7000000UL + (ulong)offers.Count, sender = sender, receiver = receiver, assets = assets, message = message };
+            offers.Add(offer);
+        }
+        lock (confirmations)
+            confirmations.Add(new Confirmation { id = 9000000UL + (ulong)confirmations.Count, nonce = (ulong)Random.Shared.NextInt64(1, long.MaxValue), creator_id = offer.id, steamid = sender.steamid });
+        return offer;
+    }
+
+    public Offer FindOffer(ulong id)
+    {
+        lock (offers) return offers.FirstOrDefault(x => x.id == id);
+    }
+
+    public List<Offer> Offers(Func<Offer, bool> which)
+    {
+        lock (offers) return offers.Where(which).ToList();
     }
 
     /// <summary>Issued Steam tokens (JWTs whose sub is the steamid) and their accounts.</summary>
@@ -160,10 +197,29 @@ public class State
         return account != null && account.steamid == parts[0] ? account : null;
     }
 
+    string seed;
+
     public static State Load(string path)
     {
         var state = JsonSerializer.Deserialize<State>(File.ReadAllText(path));
+        state.seed = path;
         state.update_folder = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), "update");
         return state;
+    }
+
+    /// <summary>Back to the seed: accounts, items and balances as seeded, and no sessions, listings, sales or offers.</summary>
+    public void Reset()
+    {
+        var fresh = Load(seed);
+        lock (steam) { steam.Clear(); steam.AddRange(fresh.steam); }
+        lock (drasavo) { drasavo.Clear(); drasavo.AddRange(fresh.drasavo); }
+        lock (listings) listings.Clear();
+        lock (sold) sold.Clear();
+        lock (offers) offers.Clear();
+        lock (confirmations) confirmations.Clear();
+        lock (market_sessions) market_sessions.Clear();
+        lock (tokens) tokens.Clear();
+        lock (transfers) transfers.Clear();
+        latest_version = fresh.latest_version;
     }
 }

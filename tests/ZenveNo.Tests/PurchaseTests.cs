@@ -15,9 +15,6 @@ namespace ZenveNo.Tests
             var alice = await TestData.Add(window, TestData.alice);
             var bob = await TestData.Add(window, TestData.bob);
             await Task.Run(() => { alice.GetDrasavoApi(false); bob.GetDrasavoApi(false); });
-            await Task.Run(alice.RemoveSales);
-            await Task.Run(bob.RemoveSales);
-            await bob.RemovePurchases();
             bob.check_purchase = true;
 
             Assert.False(await Task.Run(() => bob.AddPurchase("No such item", 1, 1)));
@@ -36,9 +33,6 @@ namespace ZenveNo.Tests
             await Task.Run(alice.RefreshSales);
             TestData.RunUntil(() => alice.Sales_All.Count == 1);
             Assert.StartsWith("AWP", alice.Sales_All.Single().name);
-
-            await Task.Run(alice.RemoveSales);
-            await bob.RemovePurchases();
         }
     }
 }

@@ -25,12 +25,10 @@ namespace ZenveNo.Tests
             // Bob sells from another program: his listing is a competitor's.
             var bob = await TestData.Add(window, TestData.bob);
             await Task.Run(() => bob.GetDrasavoApi(false));
-            await Task.Run(bob.RemoveSales);
             string bobKey = bob.drasavo_api;
             bob.RemoveFromList();
             var alice = await TestData.Add(window, TestData.alice);
             await Task.Run(() => alice.GetDrasavoApi(false));
-            await Task.Run(alice.RemoveSales);
 
             // Listed at the Steam prices of the stand-in's price server.
             await Task.Run(alice.ListItems);
@@ -59,7 +57,6 @@ namespace ZenveNo.Tests
             var window = TestData.Start();
             var alice = await TestData.Add(window, TestData.alice);
             await Task.Run(() => alice.GetDrasavoApi(false));
-            await Task.Run(alice.RemoveSales);
             await Task.Run(alice.ListItems);
             TestData.RunUntil(() => alice.Sales_All.Count == 2);
             var ak = alice.Sales_All.Single(x => x.name == AK);
@@ -85,8 +82,6 @@ namespace ZenveNo.Tests
             alice.RemoveDontUsePrices();
             Assert.DoesNotContain(alice.steamid + "_No longer listed item", sSetting.Sales.Keys);
             Assert.Contains(alice.steamid + "_" + AK, sSetting.Sales.Keys);
-
-            await Task.Run(alice.RemoveSales);
         }
     }
 }

@@ -30,22 +30,26 @@ namespace ZenveNo.Tests
         }
 
         /// <summary>
-        /// A first start: no accounts, and the price server pointed at the stand-in in the settings
-        /// file the program reads at start.
+        /// A first start: the stand-ins back to their seed, no accounts, and the price server pointed
+        /// at the stand-in in the settings file the program reads at start.
         /// </summary>
         public static void UseStandIns()
         {
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                client.PostAsync("https://steamcommunity.com/stand-in/reset", null).Result.EnsureSuccessStatusCode();
+            }
             sSetting.Accounts.Clear();
             sSetting.SelectedAccount.Account = null;
             sSetting.setting.price_server = "http://127.0.0.1";
             sSetting.SaveSetting();
         }
 
-        /// <summary>Runs the UI thread's jobs until the condition holds (10 s at most).</summary>
-        public static void RunUntil(Func<bool> condition)
+        /// <summary>Runs the UI thread's jobs until the condition holds (10 s unless told).</summary>
+        public static void RunUntil(Func<bool> condition, int seconds = 10)
         {
             var watch = Stopwatch.StartNew();
-            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(10))
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(seconds))
             {
                 Dispatcher.UIThread.RunJobs();
                 System.Threading.Thread.Sleep(20);

@@ -1,0 +1,49 @@
+using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace ZenveNo.Tests
+{
+    /// <summary>
+    /// A sale's trade end to end against the stand-ins: the seller's trade socket asks for the offer,
+    /// the seller creates and confirms it by its offer id, the buyer's socket accepts it, and the
+    /// item moves between the Steam inventories.
+    /// </summary>
+    public class TradeTests
+    {
+        const string AK = "AK-47 | Redline (Field-Tested)";
+
+        static async Task<string[]> AkAssets(string steamid)
+        {
+            using var client = new HttpClient();
+            var inventory = JObject.Parse(await client.GetStringAsync("https://steamcommunity.com/inventory/" + steamid + "/730/2?l=russian&count=2000"));
+            var ak = inventory["descriptions"].Where(x => (string)x["market_hash_name"] == AK).Select(x => (string)x["classid"]).ToHashSet();
+            return inventory["assets"].Select(x => (string)x["assetid"]).Where(ak.Contains).ToArray();
+        }
+
+        [AvaloniaFact]
+        public async Task SoldItemIsSentConfirmedAcceptedAndMoved()
+        {
+            var window = TestData.Start();
+            var alice = await TestData.Add(window, TestData.alice);
+            var bob = await TestData.Add(window, TestData.bob);
+            await Task.Run(() => { alice.GetDrasavoApi(false); bob.GetDrasavoApi(false); });
+            var (seller, buyer, asset) = (alice, bob, "1001");
+            seller.auto_accept = true;
+            TestData.RunUntil(() => seller.SendsLog.Any(x => x.message.Contains("WebSocket connected")));
+
+            await TestData.List(seller.drasavo_api, long.Parse(asset), 14200);
+            buyer.check_purchase = true;
+            Assert.True(await Task.Run(() => buyer.AddPurchase("Redline", 15, 1)));
+
+            TestData.RunUntil(() => buyer.AcceptsLog.Any(x => x.message.Contains("was accepted")), 60);
+            Assert.Contains(seller.SendsLog, x => x.message.Contains("successfully created"));
+            Assert.Contains(seller.SendsLog, x => x.message.Contains("Accept 1 trade(s)"));
+            Assert.Contains(asset, await AkAssets(buyer.steamid));
+            Assert.DoesNotContain(asset, await AkAssets(seller.steamid));
+        }
+    }
+}
