@@ -856,7 +856,7 @@ namespace ZenveNo.ViewModels
                         DefaultExtension = "zip",
                         InitialFileName = "logs " + DateTime.Now.ToString().Replace(":", "."),
                     };
-                    string result = await saveFileDialog.ShowAsync(mainWindowViewModel.window);
+                    string result = await Dispatcher.UIThread.InvokeAsync(() => saveFileDialog.ShowAsync(mainWindowViewModel.window));
                     // A cancelled dialog returns null or empty, and nothing is written.
                     if (!string.IsNullOrEmpty(result))
                     {
