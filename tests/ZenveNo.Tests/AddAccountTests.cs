@@ -32,6 +32,13 @@ namespace ZenveNo.Tests
             Assert.True(account.cookies.ContainsKey("steamLoginSecure"));
             Assert.True(File.Exists(Path.Combine(LocalPath.localFolder, "maFiles", TestData.alice.steamid + ".maFile")));
             Assert.Contains(TestData.alice.steamid, File.ReadAllText(Path.Combine(LocalPath.localFolder, "settings.json")));
+
+            // The guard file it saved brings the secrets for the next add.
+            var byFile = Screen(TestData.alice.password);
+            byFile.shared_secret = byFile.identity_secret = null;
+            byFile.ma_file = Path.Combine(LocalPath.localFolder, "maFiles", TestData.alice.steamid + ".maFile");
+            Assert.True(await byFile.Add());
+            Assert.Equal(TestData.alice.shared_secret, sSetting.Accounts.Last().steamGuardAccount.SharedSecret);
         }
 
         [AvaloniaFact]
