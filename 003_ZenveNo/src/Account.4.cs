@@ -563,11 +563,12 @@ namespace ZenveNo
         }
 
         /// <summary>
-        /// Clearing the field lets WebsocketInit and later calls see that no socket is open.
-        /// Calling it when nothing is open does nothing.
+        /// Clearing the field lets WebsocketInit and later calls see that no socket is open; its
+        /// keep-alive timer stops with it. Calling it when nothing is open does nothing.
         /// </summary>
         public void WebsocketClose()
         {
+            _websocket_check?.Dispose();
             if (Websocket != null)
             {
                 Websocket.Close();
