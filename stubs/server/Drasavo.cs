@@ -87,6 +87,7 @@ public static class Drasavo
                 if (amount <= 0 || amount > user.balance) return Results.Json(new { success = false, msg = "Not enough balance" });
                 user.balance -= amount;
                 target.balance += amount;
+                state.transfer_log.Add((user.steamid, target.steamid, amount, DateTime.UtcNow));
             }
             return Results.Json(new { success = true });
         });

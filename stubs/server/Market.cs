@@ -163,7 +163,39 @@ public static class Market
         {
             var user = state.KeyUser(api);
             if (user == null) return WrongKey();
-            return Results.Json(new { success = true, data = new { trades = new List<object>(), transactions = new List<object>() } });
+            // Trades: the user's sales and purchases; transactions: its balance transfers.
+            var trades = state.sold.Where(x => x.listing.steamid == user.steamid || x.buyer.steamid == user.steamid).Select(x =>
+            {
+                bool bought = x.buyer.steamid == user.steamid;
+                var offer = x.tradeofferid == null ? null : state.FindOffer(ulong.Parse(x.tradeofferid));
+                string asset = x.listing.item_id.ToString();
+                return new
+                {
+                    offerId = (int)x.id,
+                    itemId = asset,
+                    itemName = x.listing.name,
+                    name = x.listing.name,
+                    price = x.listing.price,
+                    game = "csgo",
+                    action = bought ? "buy" : "sell",
+                    status = offer?.state == 3 ? 5 : offer != null ? 4 : 2,
+                    date = x.date,
+                    offeredYou = bought,
+                    deliverItems = bought ? "" : asset,
+                    receiveItems = bought ? asset : ""
+                };
+            }).ToList();
+            var transactions = state.transfer_log.Where(x => x.from == user.steamid || x.to == user.steamid).Select(x => new
+            {
+                wallet = "balance",
+                type = "transfer",
+                status = "success",
+                give_amount = x.amount,
+                direction = x.from == user.steamid ? "out" : "in",
+                date = x.date,
+                updatedAt = x.date
+            }).ToList();
+            return Results.Json(new { success = true, data = new { trades, transactions } });
         });
     }
 }

@@ -14,6 +14,7 @@ public class Sold
     public MarketUser buyer { get; set; }
     public string partner { get; set; }
     public string token { get; set; }
+    public DateTime date { get; set; } = DateTime.UtcNow;
     /// <summary>The Steam offer that carries it, once the seller sent it.</summary>
     public string tradeofferid { get; set; }
 }

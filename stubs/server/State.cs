@@ -63,6 +63,9 @@ public class State
         Listed?.Invoke(listing);
     }
 
+    /// <summary>Balance transfers between users, for their history.</summary>
+    public List<(string from, string to, long amount, DateTime date)> transfer_log { get; } = new();
+
     /// <summary>Sales waiting for, or carried by, their Steam trade.</summary>
     public List<Sold> sold { get; } = new();
 
@@ -220,6 +223,7 @@ public class State
         lock (market_sessions) market_sessions.Clear();
         lock (tokens) tokens.Clear();
         lock (transfers) transfers.Clear();
+        lock (drasavo) transfer_log.Clear();
         latest_version = fresh.latest_version;
     }
 }

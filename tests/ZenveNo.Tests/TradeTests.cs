@@ -44,6 +44,12 @@ namespace ZenveNo.Tests
             Assert.Contains(seller.SendsLog, x => x.message.Contains("Accept 1 trade(s)"));
             Assert.Contains(asset, await AkAssets(buyer.steamid));
             Assert.DoesNotContain(asset, await AkAssets(seller.steamid));
+
+            // The sale shows in the seller's history once its trade is done.
+            await Task.Run(seller.GetHistory);
+            TestData.RunUntil(() => seller.HistoryTrades.Count == 1);
+            Assert.Equal("Success", seller.HistoryTrades[0].status);
+            Assert.Equal(AK, seller.HistoryTrades[0].name);
         }
     }
 }
