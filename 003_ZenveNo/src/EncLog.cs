@@ -34,11 +34,7 @@ namespace ZenveNo
         /// <summary>The text between left and the next right; empty when either is missing.</summary>
         public static string Pars(string left, string text, string right)
         {
-            int start = text.IndexOf(left, StringComparison.Ordinal);
-            if (start == -1) return "";
-            start += left.Length;
-            int end = text.IndexOf(right, start, StringComparison.Ordinal);
-            return end == -1 ? "" : text.Substring(start, end - start);
+            return xNet.Html.Substring(text, left, right);
         }
     }
 }
