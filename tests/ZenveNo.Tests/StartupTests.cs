@@ -35,5 +35,21 @@ namespace ZenveNo.Tests
             Assert.IsType<AddAccountViewModel>(viewModel.Router.NavigationStack.Last());
             Assert.True(Convertasion.currencies.Single(c => c.name == "RUB").rate > 1);
         }
+
+        /// <summary>A switch set on the account panel is in settings.json once the window is closed, and so after a restart.</summary>
+        [AvaloniaFact]
+        public async System.Threading.Tasks.Task SwitchOutlivesClosingTheWindow()
+        {
+            TestData.UseStandIns();
+            var window = new MainWindow();
+            var alice = await TestData.Add((MainWindowViewModel)window.DataContext, TestData.alice);
+
+            alice.exposure_enable = true;
+            window.Show();
+            window.Close();
+
+            sSetting.LoadSetting();
+            Assert.True(sSetting.Accounts.Single().exposure_enable);
+        }
     }
 }
