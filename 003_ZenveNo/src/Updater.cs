@@ -60,7 +60,7 @@ namespace ZenveNo
         /// <summary>
         /// Unpacks the vendor's archive into &lt;data folder&gt;/update/ and hands over to the Updater
         /// program (the Updater/ subfolder of the program's folder), which copies it in and starts
-        /// the program again.
+        /// the program again. The settings are written first: ending the process closes no window.
         /// </summary>
         public static async Task Update()
         {
@@ -73,6 +73,7 @@ namespace ZenveNo
                     archive.ExtractToDirectory(folder);
                 }
                 var updaterProgram = Path.Combine(LocalPath.locationFolder, "Updater", RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? "Updater.exe" : "Updater");
+                sSetting.SaveSetting();
                 Process.Start(new ProcessStartInfo(updaterProgram) { WorkingDirectory = Path.GetDirectoryName(updaterProgram) });
                 Environment.Exit(0);
             }
