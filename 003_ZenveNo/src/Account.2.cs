@@ -69,12 +69,12 @@ namespace ZenveNo
                 }
             }
             // Listings and orders placed by any configured account are dropped, so callers compare
-            // only against other sellers.
+            // only against other sellers. A list the answer left out stays null.
             if (remove_my)
             {
                 foreach (var item in items)
                 {
-                    for (var i = 0; i < item.Value.listings.Count; i++)
+                    for (var i = 0; i < (item.Value.listings?.Count ?? 0); i++)
                     {
                         if (sSetting.Accounts.FirstOrDefault(x => x.id == item.Value.listings[i].by) != null)
                         {
@@ -84,7 +84,7 @@ namespace ZenveNo
                             i--;
                         }
                     }
-                    for (var i = 0; i < item.Value.orders.Count; i++)
+                    for (var i = 0; i < (item.Value.orders?.Count ?? 0); i++)
                     {
                         if (sSetting.Accounts.FirstOrDefault(x => x.id == item.Value.orders[i].by) != null)
                         {

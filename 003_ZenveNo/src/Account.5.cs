@@ -113,7 +113,7 @@ namespace ZenveNo
                                     // No competing offers: go to max if set; otherwise only lift a
                                     // price that sits below min.
                                     if (!ls.ContainsKey(Sales_All[i].name) ||
-                                        ls[Sales_All[i].name].listings?.Count == 0)
+                                        (ls[Sales_All[i].name].listings?.Count ?? 0) == 0)
                                     {
                                         //тут обрабатываем те предметы, по которым нет предложений другими продавцами
 

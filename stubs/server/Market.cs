@@ -135,10 +135,12 @@ public static class Market
                 return Results.Json(new
                 {
                     success = true,
+                    // An item's lists are left out (null) when it has none: no listings, and no buy orders,
+                    // which this stand-in does not keep.
                     data = body.name.Distinct().ToDictionary(name => name, name => new
                     {
-                        listings = state.listings.Where(x => x.name == name).OrderBy(x => x.price).Select(x => new { x.price, x.item_id, x.name, x.by }).ToList(),
-                        orders = new List<object>(),
+                        listings = state.listings.Where(x => x.name == name).OrderBy(x => x.price).Select(x => new { x.price, x.item_id, x.name, x.by }).ToList() is { Count: > 0 } found ? found : null,
+                        orders = (List<object>)null,
                         history = new List<object>(),
                         info = new { name }
                     })
