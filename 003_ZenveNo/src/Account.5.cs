@@ -290,8 +290,8 @@ namespace ZenveNo
                     // as yyyy-MM-dd.
                     var answer = await DrasavoApiRequest(LinkGenerator.my_history_v1(drasavo_api), new
                     {
-                        endDate = DateTime.Now.Date.AddDays(-30).ToString("yyyy-MM-dd"),
-                        startDate = DateTime.Now.Date.AddDays(2).ToString("yyyy-MM-dd")
+                        endDate = DateTime.Now.Date.AddDays(2).ToString("yyyy-MM-dd"),
+                        startDate = DateTime.Now.Date.AddDays(-30).ToString("yyyy-MM-dd")
                     }).ReceiveJson<my_history>();
 
                     var history = answer;

@@ -32,6 +32,12 @@ public static class Market
         public List<string> name { get; set; } = new();
     }
 
+    public class HistoryBody
+    {
+        public string startDate { get; set; }
+        public string endDate { get; set; }
+    }
+
     static IResult WrongKey() => Results.Json(new { success = false, msg = "Wrong api key" });
 
     public static void Map(WebApplication app, State state)
@@ -161,12 +167,14 @@ public static class Market
 
         v1.MapPost("/user/steam-token/", (string api) => state.KeyUser(api) == null ? WrongKey() : Results.Json(new { success = true }));
 
-        v1.MapPost("/my-history", (string api) =>
+        v1.MapPost("/my-history", (string api, HistoryBody body) =>
         {
             var user = state.KeyUser(api);
             if (user == null) return WrongKey();
+            // Within the days asked for, from startDate up to and including endDate (yyyy-MM-dd).
+            bool InSpan(DateTime date) => date.Date >= DateTime.Parse(body.startDate) && date.Date <= DateTime.Parse(body.endDate);
             // Trades: the user's sales and purchases; transactions: its balance transfers.
-            var trades = state.sold.Where(x => x.listing.steamid == user.steamid || x.buyer.steamid == user.steamid).Select(x =>
+            var trades = state.sold.Where(x => (x.listing.steamid == user.steamid || x.buyer.steamid == user.steamid) && InSpan(x.date)).Select(x =>
             {
                 bool bought = x.buyer.steamid == user.steamid;
                 var offer = x.tradeofferid == null ? null : state.FindOffer(ulong.Parse(x.tradeofferid));
@@ -187,7 +195,7 @@ public static class Market
                     receiveItems = bought ? asset : ""
                 };
             }).ToList();
-            var transactions = state.transfer_log.Where(x => x.from == user.steamid || x.to == user.steamid).Select(x => new
+            var transactions = state.transfer_log.Where(x => (x.from == user.steamid || x.to == user.steamid) && InSpan(x.date)).Select(x => new
             {
                 wallet = "balance",
                 type = "transfer",
