@@ -94,8 +94,8 @@ namespace ZenveNo
                                     i++)
                                 {
                                     // The same filters as the lookup, so every item reaching the
-                                    // pricing below had its name requested.
-                                    if (Sales_All[i].price == 0)
+                                    // pricing below had its name requested and has its limits.
+                                    if (Sales_All[i].price == 0 || Sales_All[i].porog_info == null)
                                         continue;
 
                                     //skip items that we don't need to change
