@@ -40,6 +40,38 @@ namespace ZenveNo.Tests
             Assert.Equal(3, sSetting.Accounts.Count);
             main.RemoveDuplicate();
             Assert.Equal(new[] { alice, bob }, sSetting.Accounts.ToArray());
+
+            // Accounts not logged in yet (no steamid) are no copies of each other.
+            var carol = new Account { username = "carol" };
+            var dave = new Account { username = "dave" };
+            sSetting.Accounts.Add(carol);
+            sSetting.Accounts.Add(dave);
+            main.RemoveDuplicate();
+            Assert.Equal(new[] { alice, bob, carol, dave }, sSetting.Accounts.ToArray());
+        }
+
+        /// <summary>Each change of language builds a new main screen; only the newest answers the accounts' changes.</summary>
+        [AvaloniaFact]
+        public async Task ChangingLanguageLeavesOneScreenListening()
+        {
+            var window = TestData.Start();
+            var alice = await TestData.Add(window, TestData.alice);
+            var saved = sSetting.setting.language;
+            try
+            {
+                foreach (var name in new[] { "Russian", "English" })
+                    ((MainViewModel)window.Router.NavigationStack.Last()).language = Translator.languages.Single(x => x.name == name);
+                int screens = window.Router.NavigationStack.Count;
+
+                // Removing the last account opens the add-account screen, once.
+                alice.RemoveFromList();
+                TestData.RunUntil(() => window.Router.NavigationStack.Last() is AddAccountViewModel);
+                Assert.Equal(screens + 1, window.Router.NavigationStack.Count);
+            }
+            finally
+            {
+                Translator.SetLanguage(saved);
+            }
         }
     }
 }

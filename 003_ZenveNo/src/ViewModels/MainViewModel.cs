@@ -685,7 +685,7 @@ namespace ZenveNo.ViewModels
 
         /// <summary>
         /// Keeps the earlier account and removes any later one that shares its username or its
-        /// steamid.
+        /// steamid. An account without one (not yet logged in) shares it with none.
         /// </summary>
         public void RemoveDuplicate()
         {
@@ -695,7 +695,7 @@ namespace ZenveNo.ViewModels
                 {
                     for (int j = i + 1; j < Accounts.Count; j++)
                     {
-                        if (Accounts[i].username == Accounts[j].username || Accounts[i].steamid == Accounts[j].steamid)
+                        if ((!string.IsNullOrEmpty(Accounts[i].username) && Accounts[i].username == Accounts[j].username) || (!string.IsNullOrEmpty(Accounts[i].steamid) && Accounts[i].steamid == Accounts[j].steamid))
                         {
                             Accounts[j].RemoveFromList();
                             // Stepping j back re-checks slot j. After a removal, that slot holds
@@ -972,11 +972,24 @@ namespace ZenveNo.ViewModels
         public bool panelButtonVisible { get; } = File.Exists(Path.Combine(localFolder, "ip.txt"));
 
         /// <summary>
-        /// Every instance subscribes to the shared static Accounts and SelectedAccount.
+        /// The instance that listens to the shared static Accounts and SelectedAccount: the newest.
+        /// </summary>
+        static MainViewModel listening;
+
+        /// <summary>
+        /// Every instance subscribes to the shared static Accounts and SelectedAccount, and takes
+        /// over from the one before it: a new main screen replaces the old one for good (language,
+        /// currency, an added account), so the old one stops navigating and checking keys.
         /// </summary>
         public MainViewModel(MainWindowViewModel mainWindowViewModel)
         {
             this.mainWindowViewModel = mainWindowViewModel;
+            if (listening != null)
+            {
+                sSetting.Accounts.CollectionChanged -= listening.Accounts_CollectionChanged;
+                sSetting.SelectedAccount.PropertyChanged -= listening.SelectedAccount_PropertyChanged;
+            }
+            listening = this;
             sSetting.Accounts.CollectionChanged += Accounts_CollectionChanged;
             sSetting.SelectedAccount.PropertyChanged += SelectedAccount_PropertyChanged;
             // Called by hand so that the panel for the already selected account is shown at once.
