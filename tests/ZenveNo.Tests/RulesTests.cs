@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -27,6 +28,16 @@ namespace ZenveNo.Tests
             {
                 Convertasion.SetCurrency(saved);
             }
+        }
+
+        [Fact]
+        public void DatesAreReadBackAsTheyAreShown()
+        {
+            var converter = new ZenveNo.convertasionExtension.DateTimeConverter();
+            var date = new System.DateTimeOffset(2026, 12, 25, 18, 30, 0, System.DateTimeOffset.Now.Offset);
+            var shown = converter.Convert(date, typeof(string), null, CultureInfo.InvariantCulture);
+            Assert.Equal("25.12.2026 18:30", shown);
+            Assert.Equal(date, converter.ConvertBack(shown, typeof(System.DateTimeOffset), null, CultureInfo.InvariantCulture));
         }
 
         [Fact]

@@ -33,9 +33,9 @@ namespace ZenveNo.convertasionExtension
         {
             try
             {
-                // Null input or unparseable text ends in the catch and yields MinValue instead of
-                // a binding error.
-                return DateTimeOffset.Parse(value.ToString(), CultureInfo.InvariantCulture);
+                // Read in the same "dd.MM.yyyy HH:mm" that Convert shows. Null input or other text
+                // ends in the catch and yields MinValue instead of a binding error.
+                return DateTimeOffset.ParseExact(value.ToString(), "dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
             }
             catch (Exception e)
             {
