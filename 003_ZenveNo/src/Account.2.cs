@@ -330,9 +330,10 @@ namespace ZenveNo
                                                           e.Message.ToUpper().Contains(steamid)))
                     {
                         var new_sale = JsonConvert.DeserializeObject<input_sale>(e.Message);
-                        // When no listing has the sold item's id, selectedSale is null. The member
-                        // access below then throws, and the catch logs it.
-                        var selectedSale = sSetting.SelectedAccount.Account.Sales.FirstOrDefault(x =>
+                        // The sold item is one of this account's listings, whichever account is
+                        // selected. When none has its id, selectedSale is null. The member access
+                        // below then throws, and the catch logs it.
+                        var selectedSale = Sales_All.FirstOrDefault(x =>
                             x.item_id.ToString() == new_sale.item.id);
                         AccountLogger.Info("Item sales success!");
                         SystemTray.Notifi(string.Format(Translator.GetText("{0} at a price of {1}"),

@@ -36,6 +36,9 @@ namespace ZenveNo.Tests
             TestData.RunUntil(() => seller.SendsLog.Any(x => x.message.Contains("WebSocket connected")));
 
             await TestData.List(seller.drasavo_api, long.Parse(asset), 14200);
+            await Task.Run(seller.RefreshSales);
+            TestData.RunUntil(() => seller.Sales_All.Count == 1);
+            var sale = seller.Sales_All.Single();
             buyer.check_purchase = true;
             Assert.True(await Task.Run(() => buyer.AddPurchase("Redline", 15, 1)));
 
@@ -44,6 +47,9 @@ namespace ZenveNo.Tests
             Assert.Contains(seller.SendsLog, x => x.message.Contains("Accept 1 trade(s)"));
             Assert.Contains(asset, await AkAssets(buyer.steamid));
             Assert.DoesNotContain(asset, await AkAssets(seller.steamid));
+            // The seller's sales socket counts the sale among the seller's own, though the buyer is the selected account.
+            Assert.Same(buyer, sSetting.SelectedAccount.Account);
+            Assert.Contains(sale, SendCountControl.filter_send_l30m);
 
             // The sale shows in the seller's history once its trade is done.
             await Task.Run(seller.GetHistory);
