@@ -110,7 +110,9 @@ namespace ZenveNo
                     if (MasOffers.Contains(json_send_trade.data.waxid)) return; //Если список уже содержит эту продажу, то выходим из обработчика
                     
                     bool success = false;
-                    // A successful attempt breaks out before the 5 s pause. Each retry posts a new
+                    // Set once the marketplace has accepted an offer ID for this waxid.
+                    bool reported = false;
+                    // A reported attempt breaks out before the 5 s pause. Each retry posts a new
                     // offer to Steam, even when an earlier attempt already got an offer ID but
                     // could not report it.
                     for (int i = 0; i < 3; i++) //Три попытки создать обмен. 
@@ -154,19 +156,20 @@ namespace ZenveNo
                                     if (!tradeResponse.success) 
                                         SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Trade #{0} error: {1}"), json_send_trade.data.wax_id + " -> " + TradeOfferId, tradeResponse.msg), AccountLogger));
                                     // When me.assets is empty, success stays false even after the
-                                    // marketplace accepts the report. The outer loop then tries
-                                    // again, and no confirmation is requested.
+                                    // marketplace accepts the report, so no confirmation is
+                                    // requested; the accepted report still ends the outer loop.
                                     if (tradeResponse.success)
                                     {
                                         //Предметы отправлены, выходим из цикла (j)
                                         if (json_send_trade.data.json_tradeoffer.me.assets.Count > 0) //Проверка на комиссию.
                                             success = true;
                                         else success = false;
+                                        reported = true;
                                         break;
                                     }
                                     await Task.Delay(3000); //Если цикл дошел до этого места, то скорее всего не было get_ids_from_link (один из раз бывает), повторим еще попытку отправки.
                                 }
-                                if (success) break; //Выходим из цикла отправки (i)
+                                if (reported) break; //Выходим из цикла отправки (i)
                             }
                             else SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Trade #{0} WAS not created! TradeOfferId not found"), json_send_trade.data.waxid), AccountLogger));
                         }
