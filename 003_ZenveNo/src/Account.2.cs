@@ -145,7 +145,7 @@ namespace ZenveNo
                 IEnumerable<KeyValuePair<string, Contexts.SalePorogInfo>> thisacc_sales = null;
                 lock (sSetting.Sales)
                 {
-                    thisacc_sales = sSetting.Sales.Where(x => x.Value.steamid == steamid);
+                    thisacc_sales = sSetting.Sales.Where(x => x.Value.steamid == steamid).ToList();
                 }
                 // Use flags are reset before the rebuild, so any entry still unmarked afterwards
                 // has no current listing.
