@@ -483,15 +483,16 @@ namespace ZenveNo
                         {
                             // The access token is cut out of the trade link, from "token=" up to
                             // the next ';'. Appending ';' first gives an end marker when the token
-                            // is the last parameter, so "...&token=abc" yields "abc".
-                            string str_json = "sessionid=" + cookies["sessionid"].Value +
+                            // is the last parameter, so "...&token=abc" yields "abc". Each value
+                            // is URL-encoded as a form field.
+                            string str_json = "sessionid=" + FormValue(cookies["sessionid"].Value) +
                                               "&serverid=1" +
-                                              "&partner=" + ready_To_Transfer_P2P.offers[i].for_steamid64 +
-                                              "&tradeoffermessage=" + ready_To_Transfer_P2P.offers[i].trade_message +
-                                              "&json_tradeoffer=" + x + "&captcha=" +
-                                              "&trade_offer_create_params={\"trade_offer_access_token\":\"" +
+                                              "&partner=" + FormValue(ready_To_Transfer_P2P.offers[i].for_steamid64) +
+                                              "&tradeoffermessage=" + FormValue(ready_To_Transfer_P2P.offers[i].trade_message) +
+                                              "&json_tradeoffer=" + FormValue(x) + "&captcha=" +
+                                              "&trade_offer_create_params=" + FormValue("{\"trade_offer_access_token\":\"" +
                                               xNet.Html.Substring(ready_To_Transfer_P2P.offers[i].tradelink + ";",
-                                                  "token=", ";") + "\"}";
+                                                  "token=", ";") + "\"}");
                             HttpResponseMessage resp = await SteamRequest(
                                 "https://steamcommunity.com/tradeoffer/new/send", str_json, true, true,
                                 ready_To_Transfer_P2P.offers[i].tradelink);
