@@ -135,9 +135,11 @@ namespace ZenveNo.Util {
                 get {
                     return _price_info;
                 }
-                // Assigning price_info subscribes to its changes and computes the percentages at
-                // once. Assigning null leaves the previous percentages in place.
+                // Assigning price_info moves the subscription from the previous object to it and
+                // computes the percentages at once. Assigning null leaves the previous percentages
+                // in place.
                 set {
+                    if (_price_info != null) _price_info.PropertyChanged -= Price_info_PropertyChanged;
                     this.RaiseAndSetIfChanged(ref _price_info, value);
                     if (price_info != null) {
                         this.price_info.PropertyChanged += Price_info_PropertyChanged;
