@@ -9,8 +9,8 @@ namespace ZenveNo.Util {
 
         private string dateTime {
             get {
-                // hh is the 12-hour clock with no AM/PM marker, so 13:05:09 prints as 01:05:09.
-                return _dateTime.ToString("hh:mm:ss");
+                // HH is the 24-hour clock, so 13:05:09 prints as 13:05:09.
+                return _dateTime.ToString("HH:mm:ss");
             }
         }
 
