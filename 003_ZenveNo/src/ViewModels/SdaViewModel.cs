@@ -31,7 +31,7 @@ namespace ZenveNo.ViewModels
             }
             set
             {
-                sSetting.SelectedAccount.Account.auto_accept = !sSetting.SelectedAccount.Account.auto_accept;
+                sSetting.SelectedAccount.Account.auto_accept = value;
             }
         }
 
