@@ -938,11 +938,9 @@ namespace ZenveNo.ViewModels
                     return false;
                 }
 
-                // The status is set on the UI thread because it drives bound views.
-                await Dispatcher.UIThread.InvokeAsync(() =>
-                {
-                    account.SetStatus(Status.online);
-                });
+                // The status is set on the UI thread because it drives bound views. A failure
+                // ends up in the catch below.
+                await Dispatcher.UIThread.InvokeAsync(() => account.SetStatus(Status.online));
 
                 account.GetDrasavoApi(false);
                 return true;
