@@ -287,8 +287,9 @@ namespace ZenveNo
                                 }
                             });
                             // A listing whose asset id is missing from the inventory is treated as
-                            // sold. It is sent with price 0 to take it off sale.
-                            if (!finded)
+                            // sold. It is sent with price 0 to take it off sale. Placeholder rows
+                            // (item_id 0, a limit without a listing) are no listings.
+                            if (!finded && sale.item_id != 0)
                             {
                                 _data.items.Add(new edit_items_req.Item
                                 {
