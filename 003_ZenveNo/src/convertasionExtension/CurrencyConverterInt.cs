@@ -1,3 +1,4 @@
+using Avalonia.Data;
 using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
@@ -29,12 +30,13 @@ namespace ZenveNo.convertasionExtension
         {
             try
             {
-                // double.Parse uses the thread culture. Failures return -1 and are not logged.
+                // double.Parse uses the thread culture. Text it cannot read is refused as a
+                // binding error, and the model keeps its value.
                 return System.Convert.ToInt32(Convertasion.CurToDol(double.Parse(value.ToString())));
             }
-            catch
+            catch (Exception e)
             {
-                return -1;
+                return new BindingNotification(e, BindingErrorType.Error);
             }
         }
     }
