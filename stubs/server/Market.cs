@@ -172,7 +172,8 @@ public static class Market
             var user = state.KeyUser(api);
             if (user == null) return WrongKey();
             // Within the days asked for, from startDate up to and including endDate (yyyy-MM-dd).
-            bool InSpan(DateTime date) => date.Date >= DateTime.Parse(body.startDate) && date.Date <= DateTime.Parse(body.endDate);
+            DateTime from = DateTime.Parse(body.startDate), to = DateTime.Parse(body.endDate);
+            bool InSpan(DateTime date) => date.Date >= from && date.Date <= to;
             // Trades: the user's sales and purchases; transactions: its balance transfers.
             var trades = state.sold.Where(x => (x.listing.steamid == user.steamid || x.buyer.steamid == user.steamid) && InSpan(x.date)).Select(x =>
             {
