@@ -32,7 +32,6 @@ namespace ZenveNo.ViewModels
                 var dir2copy = new DirectoryInfo(Path.Combine(LocalPath.localFolder, "update"));
                 if (dir2copy.Exists)
                 {
-                    var dir2del = new DirectoryInfo(LocalPath.localFolder);
                     //copy all files
                     var files = dir2copy.GetFiles("", SearchOption.AllDirectories);
                     foreach (var file in files)
@@ -80,22 +79,22 @@ namespace ZenveNo.ViewModels
                         {
                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                             {
-                                Process proc = Process.Start(Path.GetFullPath(Path.Combine(LocalPath.locationFolder, "..", "DrasavoBot.exe")));
+                                Process.Start(Path.GetFullPath(Path.Combine(LocalPath.locationFolder, "..", "DrasavoBot.exe")));
                             }
                             else
                             {
-                                Process proc = Process.Start(Path.GetFullPath(Path.Combine(LocalPath.locationFolder, "..", "DrasavoBot")));
+                                Process.Start(Path.GetFullPath(Path.Combine(LocalPath.locationFolder, "..", "DrasavoBot")));
                             }
                         }
                         else
                         {
                             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                             {
-                                Process proc = Process.Start(Path.GetFullPath(Path.Combine(LocalPath.locationFolder, "..", "ZenveNo.exe")));
+                                Process.Start(Path.GetFullPath(Path.Combine(LocalPath.locationFolder, "..", "ZenveNo.exe")));
                             }
                             else
                             {
-                                Process proc = Process.Start(Path.GetFullPath(Path.Combine(LocalPath.locationFolder, "..", "ZenveNo")));
+                                Process.Start(Path.GetFullPath(Path.Combine(LocalPath.locationFolder, "..", "ZenveNo")));
                             }
                         }
 
