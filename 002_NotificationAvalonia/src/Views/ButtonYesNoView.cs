@@ -1,5 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
+using Avalonia.Controls.Primitives;
 using Avalonia.Metadata;
 using Avalonia.Input;
 using Avalonia.Styling;
@@ -7,6 +9,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Animation.Easings;
 using Avalonia.Media;
 using Avalonia.Data;
+using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Notification.Avalonia.ViewModel;
 
@@ -16,7 +19,7 @@ namespace Notification.Avalonia.Views
     /// Yes/No button pair; the command bindings resolve "ClickYes" and "ClickNo" against the
     /// DataContext.
     /// </summary>
-    public class ButtonYesNoView : global::Avalonia.ReactiveUI.ReactiveUserControl<ButtonYesNoViewModel>
+    public class ButtonYesNoView : ReactiveUserControl<ButtonYesNoViewModel>
     {
         public ButtonYesNoView()
         {
@@ -35,53 +38,53 @@ namespace Notification.Avalonia.Views
             {
                 Setters =
                 {
-                    new Setter { Property = global::Avalonia.Controls.Primitives.TemplatedControl.BorderThicknessProperty,Value=Thickness.Parse("0")},
-                    new Setter { Property=global::Avalonia.Controls.Primitives.TemplatedControl.ForegroundProperty,Value=new global::Avalonia.Media.BrushConverter().ConvertFrom(null,System.Globalization.CultureInfo.InvariantCulture,"White")},
-                    new Setter { Property =global::Avalonia.Controls.Primitives.TemplatedControl.FontWeightProperty,Value = FontWeight.Bold}
+                    new Setter { Property = TemplatedControl.BorderThicknessProperty,Value=Thickness.Parse("0")},
+                    new Setter { Property=TemplatedControl.ForegroundProperty,Value=Brush.Parse("White")},
+                    new Setter { Property =TemplatedControl.FontWeightProperty,Value = FontWeight.Bold}
                 }
             });
             Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("gray"))
             {
                 Setters =
                 {
-                    new Setter { Property =global::Avalonia.Controls.Primitives.TemplatedControl.BackgroundProperty,Value=new global::Avalonia.Media.BrushConverter().ConvertFrom(null,System.Globalization.CultureInfo.InvariantCulture,"#687585")},
+                    new Setter { Property =TemplatedControl.BackgroundProperty,Value=Brush.Parse("#687585")},
                 }
             });
             Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("blue"))
             {
                 Setters =
                 {
-                    new Setter { Property = global::Avalonia.Controls.Primitives.TemplatedControl.BorderThicknessProperty,Value=Thickness.Parse("0.1")},
-                    new Setter { Property=global::Avalonia.Controls.Primitives.TemplatedControl.BackgroundProperty,Value=new global::Avalonia.Media.BrushConverter().ConvertFrom(null,System.Globalization.CultureInfo.InvariantCulture,"#FF2A88BC")}
+                    new Setter { Property = TemplatedControl.BorderThicknessProperty,Value=Thickness.Parse("0.1")},
+                    new Setter { Property=TemplatedControl.BackgroundProperty,Value=Brush.Parse("#FF2A88BC")}
                 }
             });
             Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("black"))
             {
                 Setters =
                 {
-                    new Setter { Property = global::Avalonia.Controls.Primitives.TemplatedControl.BackgroundProperty,Value=new global::Avalonia.Media.BrushConverter().ConvertFrom(null,System.Globalization.CultureInfo.InvariantCulture,"#262e39")},
-                    new Setter { Property=global::Avalonia.Controls.Primitives.TemplatedControl.ForegroundProperty,Value=new global::Avalonia.Media.BrushConverter().ConvertFrom(null,System.Globalization.CultureInfo.InvariantCulture,"#76818f")}
+                    new Setter { Property = TemplatedControl.BackgroundProperty,Value=Brush.Parse("#262e39")},
+                    new Setter { Property=TemplatedControl.ForegroundProperty,Value=Brush.Parse("#76818f")}
                 }
             });
-            Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("gray").Class(":pressed").Template().OfType<global::Avalonia.Controls.Presenters.ContentPresenter>())
+            Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("gray").Class(":pressed").Template().OfType<ContentPresenter>())
             {
                 Setters =
                 {
-                    new Setter { Property =global::Avalonia.Controls.Presenters.ContentPresenter.BackgroundProperty,Value=new global::Avalonia.Media.BrushConverter().ConvertFrom(null,System.Globalization.CultureInfo.InvariantCulture,"#687585")},
+                    new Setter { Property =ContentPresenter.BackgroundProperty,Value=Brush.Parse("#687585")},
                 }
             });
-            Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("blue").Class(":pressed").Template().OfType<global::Avalonia.Controls.Presenters.ContentPresenter>())
+            Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("blue").Class(":pressed").Template().OfType<ContentPresenter>())
             {
                 Setters =
                 {
-                    new Setter { Property =global::Avalonia.Controls.Presenters.ContentPresenter.BackgroundProperty,Value=new global::Avalonia.Media.BrushConverter().ConvertFrom(null,System.Globalization.CultureInfo.InvariantCulture,"#FF2A88BC")}
+                    new Setter { Property =ContentPresenter.BackgroundProperty,Value=Brush.Parse("#FF2A88BC")}
                 }
             });
-            Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("black").Class(":pressed").Template().OfType<global::Avalonia.Controls.Presenters.ContentPresenter>())
+            Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class("black").Class(":pressed").Template().OfType<ContentPresenter>())
             {
                 Setters =
                 {
-                    new Setter { Property =global::Avalonia.Controls.Presenters.ContentPresenter.BackgroundProperty,Value=new global::Avalonia.Media.BrushConverter().ConvertFrom(null,System.Globalization.CultureInfo.InvariantCulture,"#262e39")}
+                    new Setter { Property =ContentPresenter.BackgroundProperty,Value=Brush.Parse("#262e39")}
                 }
             });
             Styles.Add(new Style(s => s.OfType<Button>().Class("sbutton").Class(":pointerover"))
