@@ -46,7 +46,7 @@ namespace ZenveNo
                         // next lookup.
                         if (check_sales)
                         {
-                            var steamids = new List<string>();
+                            var names = new List<string>();
                             for (var i = check_index;
                                 i < Math.Min(Sales_All.Count, check_index + sSetting.setting.limit_one_req);
                                 i++)
@@ -61,20 +61,20 @@ namespace ZenveNo
                                     if (Sales_All[i].price != 0)
                                         if (Sales_All[i].porog_info?.min_price > 0 ||
                                             Sales_All[i].porog_info?.max_price > 0)
-                                            if (steamids.Contains(Sales_All[i].name) == false)
-                                                steamids.Add(Sales_All[i].name);
+                                            if (names.Contains(Sales_All[i].name) == false)
+                                                names.Add(Sales_All[i].name);
                                 }
                             }
 
 
                             // Names are de-duplicated because several listings of the same item
                             // share one lookup result.
-                            var ls = await MassInfo(steamids, 2, 1, 1, true);
+                            var market_info = await MassInfo(names, 2, 1, 1, true);
 
                             // The failed window is not repeated; the loop moves on after the
                             // delay. The delay doubles each time plus 500–5000 ms of jitter. From
                             // 500 it runs 1000, 2000, … 32000, then drops back to 500.
-                            if (ls == null || ls?.Count == 0) //not retry
+                            if (market_info == null || market_info?.Count == 0) //not retry
                             {
                                 check_timeout_retry = check_timeout_retry * 2;
                                 await Task.Delay(check_timeout_retry +
@@ -88,7 +88,7 @@ namespace ZenveNo
                                 check_timeout_retry = 500;
 
 
-                                var m = new edit_items_req();
+                                var edit_request = new edit_items_req();
                                 for (var i = check_index;
                                     i < Math.Min(Sales_All.Count, check_index + sSetting.setting.limit_one_req);
                                     i++)
@@ -108,12 +108,12 @@ namespace ZenveNo
                                     // thousandths, hence the *1000 when sending them.
                                     var min_limit_is_set = Sales_All[i].porog_info.min_price > 0;
                                     var max_limit_is_set = Sales_All[i].porog_info.max_price > 0;
-                                    var changed_to_max = false;
+                                    var price_chosen = false;
 
                                     // No competing offers: go to max if set; otherwise only lift a
                                     // price that sits below min.
-                                    if (!ls.ContainsKey(Sales_All[i].name) ||
-                                        (ls[Sales_All[i].name].listings?.Count ?? 0) == 0)
+                                    if (!market_info.ContainsKey(Sales_All[i].name) ||
+                                        (market_info[Sales_All[i].name].listings?.Count ?? 0) == 0)
                                     {
                                         //тут обрабатываем те предметы, по которым нет предложений другими продавцами
 
@@ -121,12 +121,12 @@ namespace ZenveNo
                                         {
                                             //ставим все на макс цену
                                             if (Sales_All[i].price != Sales_All[i].porog_info.max_price)
-                                                m.items.Add(new edit_items_req.Item
+                                                edit_request.items.Add(new edit_items_req.Item
                                                 {
                                                     item_id = Sales_All[i].item_id,
                                                     price = Convert.ToInt64(Sales_All[i].porog_info.max_price * 1000)
                                                 });
-                                            changed_to_max = true;
+                                            price_chosen = true;
                                         }
                                         else if (min_limit_is_set)
                                         {
@@ -134,7 +134,7 @@ namespace ZenveNo
                                             // there is no competition and no max.
                                             if (Sales_All[i].price < Sales_All[i].porog_info.min_price)
                                             {
-                                                m.items.Add(new edit_items_req.Item
+                                                edit_request.items.Add(new edit_items_req.Item
                                                 {
                                                     item_id = Sales_All[i].item_id,
                                                     price = Convert.ToInt64(Sales_All[i].porog_info.min_price * 1000)
@@ -143,22 +143,22 @@ namespace ZenveNo
 
                                             // Set even when nothing was queued, so the fallback
                                             // further down never runs for this item.
-                                            changed_to_max = true;
+                                            price_chosen = true;
                                         }
                                     }
                                     else
                                     {
-                                        var mv = ls[Sales_All[i].name]
+                                        var listings = market_info[Sales_All[i].name]
                                             .listings; //здесь мы работаем с предменами, по которым есть чужие предложения
-                                        for (var l = 0; l < mv.Count; l++)
+                                        for (var l = 0; l < listings.Count; l++)
                                         {
                                             //пробегаемся по всем ответам
-                                            var Listing = mv[l];
+                                            var listing = listings[l];
 
 
                                             // Listing prices are in thousandths, like request
                                             // prices.
-                                            var their_price = Listing.price;
+                                            var their_price = listing.price;
 
                                             //берем цену и вычитаем из нее шаг
                                             var new_price = their_price / 1000 * sSetting.setting.sales_step;
@@ -182,12 +182,12 @@ namespace ZenveNo
                                                 // differs from the current one, so unchanged items
                                                 // are not resent.
                                                 if (Sales_All[i].price != (their_price - new_price) / 1000d)
-                                                    m.items.Add(new edit_items_req.Item
+                                                    edit_request.items.Add(new edit_items_req.Item
                                                     {
                                                         item_id = Sales_All[i].item_id,
                                                         price = their_price - new_price
                                                     });
-                                                changed_to_max = true;
+                                                price_chosen = true;
                                                 break;
                                             }
 
@@ -200,12 +200,12 @@ namespace ZenveNo
                                                     continue;
 
                                                 if (Sales_All[i].price != (their_price - new_price) / 1000d)
-                                                    m.items.Add(new edit_items_req.Item
+                                                    edit_request.items.Add(new edit_items_req.Item
                                                     {
                                                         item_id = Sales_All[i].item_id,
                                                         price = their_price - new_price
                                                     });
-                                                changed_to_max = true;
+                                                price_chosen = true;
                                                 break;
                                             }
 
@@ -217,47 +217,47 @@ namespace ZenveNo
 
 
                                                 if (Sales_All[i].price != (their_price - new_price) / 1000d)
-                                                    m.items.Add(new edit_items_req.Item
+                                                    edit_request.items.Add(new edit_items_req.Item
                                                     {
                                                         item_id = Sales_All[i].item_id,
                                                         price = their_price - new_price
                                                     });
-                                                changed_to_max = true;
+                                                price_chosen = true;
                                                 break;
                                             }
                                         }
 
                                         // No listing gave an undercut within the limits: fall back
                                         // to max if set; otherwise raise a below-min price to min.
-                                        if (!changed_to_max)
+                                        if (!price_chosen)
                                         {
                                             if (max_limit_is_set &&
                                                 Sales_All[i].price != Sales_All[i].porog_info.max_price)
                                             {
-                                                m.items.Add(new edit_items_req.Item
+                                                edit_request.items.Add(new edit_items_req.Item
                                                 {
                                                     item_id = Sales_All[i].item_id,
                                                     price = Convert.ToInt64(Sales_All[i].porog_info.max_price *
                                                                             1000)
                                                 });
-                                                changed_to_max = true;
+                                                price_chosen = true;
                                             }
                                             else if (min_limit_is_set &&
                                                      Sales_All[i].price < Sales_All[i].porog_info.min_price)
                                             {
-                                                m.items.Add(new edit_items_req.Item
+                                                edit_request.items.Add(new edit_items_req.Item
                                                 {
                                                     item_id = Sales_All[i].item_id,
                                                     price = Convert.ToInt64(Sales_All[i].porog_info.min_price *
                                                                             1000)
                                                 });
-                                                changed_to_max = true;
+                                                price_chosen = true;
                                             }
                                         }
                                     }
                                 }
 
-                                await EditItems(m);
+                                await EditItems(edit_request);
                             }
                         }
                         else
@@ -288,13 +288,12 @@ namespace ZenveNo
                     await Dispatcher.UIThread.InvokeAsync(() => { IsLoadingHistory = true; });
                     // Requests the span from 30 days before to two days after today's local date,
                     // as yyyy-MM-dd.
-                    var answer = await DrasavoApiRequest(LinkGenerator.my_history_v1(drasavo_api), new
+                    var history = await DrasavoApiRequest(LinkGenerator.my_history_v1(drasavo_api), new
                     {
                         endDate = DateTime.Now.Date.AddDays(2).ToString("yyyy-MM-dd"),
                         startDate = DateTime.Now.Date.AddDays(-30).ToString("yyyy-MM-dd")
                     }).ReceiveJson<my_history>();
 
-                    var history = answer;
                     // On an unsuccessful answer, neither trades nor transactions are refreshed.
                     if (history.success == false)
                     {
@@ -341,7 +340,7 @@ namespace ZenveNo
                                         price = Convert.ToDouble(help.StringBuilder(x.price)) / 1000d;
                                     }
                                     
-                                    var yy = string.Format("Link: https://drasavo.com/item/{0}",
+                                    var link = string.Format("Link: https://drasavo.com/item/{0}",
                                         HttpUtility.HtmlEncode(x.itemId));
                                     // Items matched in the warehouse get a name, price and link.
                                     // Others fall back to the trade's item name.
@@ -351,7 +350,7 @@ namespace ZenveNo
                                             string.Format("Price: {0:0.00}{1}", price, 
                                                 sSetting.setting.enable_site_translation ?
                                                     help.currencySites[sSetting.setting.SelectedSite]
-                                                    : help.currencySites[Site.Russian]), yy);
+                                                    : help.currencySites[Site.Russian]), link);
                                     
                                     return x.itemName;
                                 }));
