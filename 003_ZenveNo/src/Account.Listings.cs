@@ -331,13 +331,13 @@ namespace ZenveNo
                                         // The trade price comes in thousandths. It is converted
                                         // only when translation is on and a rate exists for the
                                         // selected site.
-                                        price = Convert.ToDouble(help.StringBuilder(x.price))/1000d*
+                                        price = Convert.ToDouble(help.ToPlainString(x.price))/1000d*
                                                 (double) sSetting.exchange_rates[
                                                     sSetting.setting.SelectedSite.ToString()];
                                     }
                                     else
                                     {
-                                        price = Convert.ToDouble(help.StringBuilder(x.price)) / 1000d;
+                                        price = Convert.ToDouble(help.ToPlainString(x.price)) / 1000d;
                                     }
                                     
                                     var link = string.Format("Link: https://drasavo.com/item/{0}",

@@ -14,7 +14,7 @@ namespace ZenveNo
         };
 
         /// <summary>The number as plain digits (no exponent), in the current culture as Convert.ToDouble reads it back.</summary>
-        public static string StringBuilder(double value)
+        public static string ToPlainString(double value)
         {
             return value.ToString("0.##########");
         }
