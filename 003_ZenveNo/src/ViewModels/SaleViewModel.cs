@@ -251,7 +251,7 @@ namespace ZenveNo.ViewModels
             selectedAccount.Account.LowerPrices(true);
         }
 
-        public void LowerYou()
+        public void LowerPrices()
         {
             Task.Run(async () =>
             {
