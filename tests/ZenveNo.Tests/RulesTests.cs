@@ -13,27 +13,27 @@ namespace ZenveNo.Tests
             var saved = sSetting.setting.currency;
             try
             {
-                Convertasion.currencies.Single(c => c.name == "EUR").rate = 0.92;
-                Convertasion.SetCurrency("EUR");
-                Assert.Equal(9.2, Convertasion.ToCurrency(10));
-                Assert.Equal(10, Convertasion.CurToDol(9.2), 9);
+                Conversion.currencies.Single(c => c.name == "EUR").rate = 0.92;
+                Conversion.SetCurrency("EUR");
+                Assert.Equal(9.2, Conversion.ToCurrency(10));
+                Assert.Equal(10, Conversion.CurToDol(9.2), 9);
                 // Typed text is read with either decimal separator.
-                Assert.Equal(12.5, Convertasion.ToDouble("12,5"));
-                Assert.Equal(12.5, Convertasion.ToDouble(" 12.5 "));
+                Assert.Equal(12.5, Conversion.ToDouble("12,5"));
+                Assert.Equal(12.5, Conversion.ToDouble(" 12.5 "));
 
-                Convertasion.SetCurrency("XYZ");
-                Assert.Equal("USD", Convertasion.GetCurrency().name);
+                Conversion.SetCurrency("XYZ");
+                Assert.Equal("USD", Conversion.GetCurrency().name);
             }
             finally
             {
-                Convertasion.SetCurrency(saved);
+                Conversion.SetCurrency(saved);
             }
         }
 
         [Fact]
         public void DatesAreReadBackAsTheyAreShown()
         {
-            var converter = new ZenveNo.convertasionExtension.DateTimeConverter();
+            var converter = new ZenveNo.conversionExtension.DateTimeConverter();
             var date = new System.DateTimeOffset(2026, 12, 25, 18, 30, 0, System.DateTimeOffset.Now.Offset);
             var shown = converter.Convert(date, typeof(string), null, CultureInfo.InvariantCulture);
             Assert.Equal("25.12.2026 18:30", shown);

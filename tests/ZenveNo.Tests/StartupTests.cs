@@ -33,7 +33,7 @@ namespace ZenveNo.Tests
 
             TestData.RunUntil(() => viewModel.Router.NavigationStack.Count > 0);
             Assert.IsType<AddAccountViewModel>(viewModel.Router.NavigationStack.Last());
-            Assert.True(Convertasion.currencies.Single(c => c.name == "RUB").rate > 1);
+            Assert.True(Conversion.currencies.Single(c => c.name == "RUB").rate > 1);
         }
 
         /// <summary>A switch set on the account panel is in settings.json once the window is closed, and so after a restart.</summary>

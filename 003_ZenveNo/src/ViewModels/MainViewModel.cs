@@ -89,8 +89,8 @@ namespace ZenveNo.ViewModels
             }
         }
 
-        public List<Convertasion.Currency> currencies { get; } = Convertasion.currencies;
-        public Convertasion.Currency _currency = Convertasion.GetCurrency();
+        public List<Conversion.Currency> currencies { get; } = Conversion.currencies;
+        public Conversion.Currency _currency = Conversion.GetCurrency();
 
         public List<SteamPrice.SteamSetting> steam_settings { get; } = SteamPrice.steam_settings;
         public SteamPrice.SteamSetting _steam_setting = SteamPrice.GetSteamSetting();
@@ -119,13 +119,13 @@ namespace ZenveNo.ViewModels
         /// Same flow as language. A new MainViewModel is built so that amounts are shown again in
         /// the chosen currency.
         /// </summary>
-        public Convertasion.Currency currency
+        public Conversion.Currency currency
         {
             get { return _currency; }
             set
             {
                 this.RaiseAndSetIfChanged(ref _currency, value);
-                Convertasion.SetCurrency(currency.name);
+                Conversion.SetCurrency(currency.name);
                 tab_selected_index = 0;
                 mainWindowViewModel.Router.Navigate.Execute(new MainViewModel(mainWindowViewModel));
             }
@@ -384,11 +384,11 @@ namespace ZenveNo.ViewModels
                         // included.
                         foreach (Account account in sSetting.Accounts)
                         {
-                            double balance_i = Convertasion.ToDouble(account.balance);
-                            file.WriteLine($"ID: {account.steamid} , Login: {account.username} , balance: {Convertasion.ToCurrency(balance_i)}{Convertasion.selected_currency.icon}");
+                            double balance_i = Conversion.ToDouble(account.balance);
+                            file.WriteLine($"ID: {account.steamid} , Login: {account.username} , balance: {Conversion.ToCurrency(balance_i)}{Conversion.selected_currency.icon}");
                             balance += balance_i;
                         }
-                        file.WriteLine(string.Format(GetText("Total amount of balances on all accounts: {0}{1}!"), Convertasion.ToCurrency(balance), Convertasion.selected_currency.icon));
+                        file.WriteLine(string.Format(GetText("Total amount of balances on all accounts: {0}{1}!"), Conversion.ToCurrency(balance), Conversion.selected_currency.icon));
                         file.WriteLine("\r\n------------------------------------------------------------------------------\r\n");
                         file.WriteLine(GetText("Balance transfer:"));
                         // With no steamid on the selected account, the method returns after the
@@ -403,26 +403,26 @@ namespace ZenveNo.ViewModels
                         {
                             if (account.steamid != steam_id)
                             {
-                                double balance_account = Convertasion.ToDouble(account.balance);
+                                double balance_account = Conversion.ToDouble(account.balance);
                                 // Zero balances are logged but not transferred and not added to
                                 // maxSum.
                                 if (balance_account == 0.0)
                                 {
-                                    file.WriteLine($"ID: {account.steamid} , Login: {account.username} , balance: {Convertasion.ToCurrency(balance_account)}{Convertasion.selected_currency.icon}");
+                                    file.WriteLine($"ID: {account.steamid} , Login: {account.username} , balance: {Conversion.ToCurrency(balance_account)}{Conversion.selected_currency.icon}");
                                     continue;
                                 }
                                 // maxSum is in currency units, but TransferMoney returns
                                 // thousandths. Example: a result of 12500 is written as 12.5.
                                 maxSum += balance_account;
                                 long transferSum = await account.TransferMoney(steam_id, 0);
-                                file.WriteLine($"ID: {account.steamid} , Login: {account.username} , balance: {Convertasion.ToCurrency(transferSum / 1000.0)}{Convertasion.selected_currency.icon}");
+                                file.WriteLine($"ID: {account.steamid} , Login: {account.username} , balance: {Conversion.ToCurrency(transferSum / 1000.0)}{Conversion.selected_currency.icon}");
                                 sum += transferSum;
                             }
                         }
 
                         // Compares what was actually moved (sum, in thousandths, shown /1000) with
                         // the total of the non-zero balances of the other accounts.
-                        file.WriteLine(string.Format(GetText("Transferred {0} {2} out of {1} {2} to {3} account!"), Convertasion.ToCurrency(sum / 1000.0), Convertasion.ToCurrency(maxSum), Convertasion.selected_currency.icon, steam_id));
+                        file.WriteLine(string.Format(GetText("Transferred {0} {2} out of {1} {2} to {3} account!"), Conversion.ToCurrency(sum / 1000.0), Conversion.ToCurrency(maxSum), Conversion.selected_currency.icon, steam_id));
                         file.Close();
                     }
 
@@ -449,7 +449,7 @@ namespace ZenveNo.ViewModels
                         }
                     }
 
-                    SystemTray.Notifi(string.Format(GetText("Transferred {0} out of {1} to the selected account!"), Convertasion.ToCurrency(sum / 1000.0), Convertasion.ToCurrency(maxSum)), false);
+                    SystemTray.Notifi(string.Format(GetText("Transferred {0} out of {1} to the selected account!"), Conversion.ToCurrency(sum / 1000.0), Conversion.ToCurrency(maxSum)), false);
                 }
                 catch (Exception e)
                 {

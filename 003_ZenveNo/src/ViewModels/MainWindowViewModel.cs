@@ -169,7 +169,7 @@ namespace ZenveNo.ViewModels
 
             // Load Translate
             Translator.Init();
-            Convertasion.Init();
+            Conversion.Init();
 
 
             // Load/Save Settings
@@ -337,7 +337,7 @@ namespace ZenveNo.ViewModels
 
         private async void SteamLoader_timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            await Convertasion.LoadCurrencys();
+            await Conversion.LoadCurrencys();
             await SteamPrice.LoadSteamPrice_TM();
             await SteamPrice.LoadBuffPrice();
         }

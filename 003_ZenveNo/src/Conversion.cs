@@ -12,7 +12,7 @@ namespace ZenveNo
     /// Amounts are kept in US dollars; the chosen currency (stored in the settings) is for display
     /// and input. Rates come from the currency service.
     /// </summary>
-    public static class Convertasion
+    public static class Conversion
     {
         public class Currency
         {
@@ -90,7 +90,7 @@ namespace ZenveNo
             }
             catch (Exception ex)
             {
-                sSetting.logger.Error(ex, "Convertasion.Init");
+                sSetting.logger.Error(ex, "Conversion.Init");
             }
         }
 

@@ -3,7 +3,7 @@ using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
 
-namespace ZenveNo.convertasionExtension
+namespace ZenveNo.conversionExtension
 {
     public class CurrencyConverterInt : IValueConverter
     {
@@ -15,7 +15,7 @@ namespace ZenveNo.convertasionExtension
             {
                 // Convert.ToInt32 rounds to the nearest integer with ties to even, so 2.5 becomes
                 // 2 and 3.5 becomes 4. Values outside the int range throw and show 0.
-                int conv = System.Convert.ToInt32(Convertasion.ToCurrency(Convertasion.ToDouble(value)));
+                int conv = System.Convert.ToInt32(Conversion.ToCurrency(Conversion.ToDouble(value)));
                 return conv;
             }
             catch (Exception e)
@@ -32,7 +32,7 @@ namespace ZenveNo.convertasionExtension
             {
                 // double.Parse uses the thread culture. Text it cannot read is refused as a
                 // binding error, and the model keeps its value.
-                return System.Convert.ToInt32(Convertasion.CurToDol(double.Parse(value.ToString())));
+                return System.Convert.ToInt32(Conversion.CurToDol(double.Parse(value.ToString())));
             }
             catch (Exception e)
             {

@@ -2,7 +2,7 @@ using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
 
-namespace ZenveNo.convertasionExtension
+namespace ZenveNo.conversionExtension
 {
     public class CurrencyConverter : IValueConverter
     {
@@ -14,7 +14,7 @@ namespace ZenveNo.convertasionExtension
             {
                 // Formats a base-currency value in the display currency. ToString uses the thread
                 // culture, not the culture argument.
-                double conv = Convertasion.ToCurrency(Convertasion.ToDouble(value));
+                double conv = Conversion.ToCurrency(Conversion.ToDouble(value));
                 return conv.ToString();
             }
             catch (Exception e)
@@ -33,7 +33,7 @@ namespace ZenveNo.convertasionExtension
             {
                 // Typed display-currency text goes back to base currency. Any failure returns -1,
                 // and that -1 is written to the bound property.
-                return Convertasion.CurToDol(Convertasion.ToDouble(value.ToString()));
+                return Conversion.CurToDol(Conversion.ToDouble(value.ToString()));
             }
             catch (Exception e)
             {

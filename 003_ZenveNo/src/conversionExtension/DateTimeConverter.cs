@@ -2,7 +2,7 @@ using Avalonia.Data.Converters;
 using System;
 using System.Globalization;
 
-namespace ZenveNo.convertasionExtension
+namespace ZenveNo.conversionExtension
 {
     /// <summary>
     /// Avalonia binding converter between DateTimeOffset and "dd.MM.yyyy HH:mm" text. It always
