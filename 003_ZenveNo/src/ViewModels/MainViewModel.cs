@@ -26,7 +26,6 @@ using ZenveNo.Util;
 using static Translator;
 using static sSetting;
 using static ZenveNo.LocalPath;
-using Async = System.Threading.Tasks.Task;
 using ZenveNo.Views;
 using NetCoreAudio;
 
@@ -534,12 +533,12 @@ namespace ZenveNo.ViewModels
             {
                 try
                 {
-                    List<Async> asyncs = new List<Async>();
+                    List<Task> tasks = new List<Task>();
                     foreach (Account account in sSetting.Accounts)
                     {
-                        asyncs.Add(account.RemoveSales());
+                        tasks.Add(account.RemoveSales());
                     }
-                    await Async.WhenAll(asyncs);
+                    await Task.WhenAll(tasks);
                     SystemTray.Notifi(GetText("Removed all items from sale on all accounts"), false);
                 }
                 catch
@@ -715,7 +714,7 @@ namespace ZenveNo.ViewModels
 
         public void UnloginAll()
         {
-            _ = System.Threading.Tasks.Task.Run(async () =>
+            _ = Task.Run(async () =>
             {
                 try
                 {
@@ -739,7 +738,7 @@ namespace ZenveNo.ViewModels
         /// </summary>
         public void ReloginAll()
         {
-            _ = System.Threading.Tasks.Task.Run(async () =>
+            _ = Task.Run(async () =>
             {
                 try
                 {
@@ -760,10 +759,10 @@ namespace ZenveNo.ViewModels
                         {
                             accounts.Add(accounts_all[v]);
                         }
-                        var tasks = new List<System.Threading.Tasks.Task>();
+                        var tasks = new List<Task>();
                         accounts.ForEach(acc =>
                         {
-                            tasks.Add(System.Threading.Tasks.Task.Run(async () =>
+                            tasks.Add(Task.Run(async () =>
                             {
                                 try
                                 {
@@ -779,7 +778,7 @@ namespace ZenveNo.ViewModels
                                 }
                             }));
                         });
-                        await System.Threading.Tasks.Task.WhenAll(tasks);
+                        await Task.WhenAll(tasks);
                     }
                     SystemTray.Notifi(string.Format("All accounts checked and relogin"), false);
                 }
@@ -797,7 +796,7 @@ namespace ZenveNo.ViewModels
         /// </summary>
         public void DrasavoApiFindAll()
         {
-            _ = System.Threading.Tasks.Task.Run(async () =>
+            _ = Task.Run(async () =>
             {
                 try
                 {
@@ -814,10 +813,10 @@ namespace ZenveNo.ViewModels
                         {
                             accounts.Add(accounts_all[v]);
                         }
-                        var tasks = new List<System.Threading.Tasks.Task>();
+                        var tasks = new List<Task>();
                         accounts.ForEach(acc =>
                         {
-                            tasks.Add(System.Threading.Tasks.Task.Run(() =>
+                            tasks.Add(Task.Run(() =>
                             {
                                 try
                                 {
@@ -829,7 +828,7 @@ namespace ZenveNo.ViewModels
                                 }
                             }));
                         });
-                        await System.Threading.Tasks.Task.WhenAll(tasks);
+                        await Task.WhenAll(tasks);
                     }
                     SystemTray.Notifi(string.Format("All accounts checked and find drasavo api"), false);
                 }
@@ -846,7 +845,7 @@ namespace ZenveNo.ViewModels
         /// </summary>
         public void GetLogs()
         {
-            _ = System.Threading.Tasks.Task.Run(async () =>
+            _ = Task.Run(async () =>
             {
                 try
                 {
@@ -954,11 +953,11 @@ namespace ZenveNo.ViewModels
             }
         }
 
-        public async Async UpdateCheck()
+        public async Task UpdateCheck()
         {
             await Updater.Check();
         }
-        public async Async Update()
+        public async Task Update()
         {
             await Updater.Update();
         }
@@ -997,7 +996,7 @@ namespace ZenveNo.ViewModels
                 // In bot mode the auth user is loaded and checked off the UI thread. The result
                 // then picks the auth panel on the UI thread: no hwid shows the login view,
                 // otherwise the info view.
-                _ = Async.Run(async () =>
+                _ = Task.Run(async () =>
                   {
                       sSetting.LoadAuthUserFromFile();
                       await sSetting.CheckAuthUser();
@@ -1054,7 +1053,7 @@ namespace ZenveNo.ViewModels
             {
                 try
                 {
-                    _ = Async.Run(() =>
+                    _ = Task.Run(() =>
                     {
                         sSetting.SelectedAccount?.Account?.CheckDrasavoApi(out _, true, false);
                     });
