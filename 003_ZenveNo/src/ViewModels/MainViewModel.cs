@@ -432,7 +432,7 @@ namespace ZenveNo.ViewModels
                             // In bot mode the moved amount is reported in thousandths, not
                             // currency units. A failure here is only logged and does not stop the
                             // final notice.
-                            Percent_Web stat = await ("https://bot-vendor.example/percent/AddTransfersBalance/?username_contact=" + sSetting.bot_name + "&sum=" + sum.ToString()).GetJsonAsync<Percent_Web>();
+                            Percent_Web stat = await (Updater.app_domain + "percent/AddTransfersBalance/?username_contact=" + sSetting.bot_name + "&sum=" + sum.ToString()).GetJsonAsync<Percent_Web>();
                             if (stat.success)
                             {
                                 Program.logger.Info("MainView Transfer AddTransfersBalance success! sum=" + sum.ToString());
