@@ -255,7 +255,7 @@ namespace ZenveNo.ViewModels
                 {
                     await CheckAccessToken();
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     
                 }

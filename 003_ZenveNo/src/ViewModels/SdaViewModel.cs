@@ -42,7 +42,7 @@ namespace ZenveNo.ViewModels
                 await ((Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)Application.Current.ApplicationLifetime).MainWindow.Clipboard.SetTextAsync(guardCode);
                 SystemTray.Notifi(Translator.GetText("Guard Code was successfully copied!"), false);
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 SystemTray.Notifi(Translator.GetText("Error when copying"), false);
             }
