@@ -153,7 +153,7 @@ namespace ZenveNo
 
                             if (accept)
                             {
-                                string ip = "sessionid=" + cookies["sessionid"].Value + "&serverid=1&tradeofferid=" +
+                                string form = "sessionid=" + cookies["sessionid"].Value + "&serverid=1&tradeofferid=" +
                                             off.response.trade_offers_received[i].tradeofferid + "&partner=" +
                                             off.response.trade_offers_received[i].accountid_other + "&captcha=";
                                 // The accept counts as done only when the response body contains
@@ -161,7 +161,7 @@ namespace ZenveNo
                                 // retried.
                                 if ((await (await SteamRequest(
                                                 "https://steamcommunity.com/tradeoffer/" +
-                                                off.response.trade_offers_received[i].tradeofferid + "/accept", ip,
+                                                off.response.trade_offers_received[i].tradeofferid + "/accept", form,
                                                 true, false,
                                                 "https://steamcommunity.com/tradeoffer/" +
                                                 off.response.trade_offers_received[i].tradeofferid + "/")).ReceiveString())
@@ -347,13 +347,13 @@ namespace ZenveNo
 
                             if (accept)
                             {
-                                string ip = "sessionid=" + cookies["sessionid"].Value + "&serverid=1&tradeofferid=" +
+                                string form = "sessionid=" + cookies["sessionid"].Value + "&serverid=1&tradeofferid=" +
                                             off.response.trade_offers_received[i].tradeofferid + "&partner=" +
                                             off.response.trade_offers_received[i].accountid_other + "&captcha=";
                                 // Success is recognised by "tradeid" in the response body.
                                 if ((await (await SteamRequest(
                                                 "https://steamcommunity.com/tradeoffer/" +
-                                                off.response.trade_offers_received[i].tradeofferid + "/accept", ip,
+                                                off.response.trade_offers_received[i].tradeofferid + "/accept", form,
                                                 true, false,
                                                 "https://steamcommunity.com/tradeoffer/" +
                                                 off.response.trade_offers_received[i].tradeofferid + "/")).ReceiveString())
@@ -459,42 +459,42 @@ namespace ZenveNo
                             break;
                         }
 
-                        string x = "";
+                        string json_tradeoffer = "";
                         string tradeOfferId =
                             "";
                         // "version" is 1 plus the item count. For example, 3 items give version 4.
-                        x = "{\"newversion\":true,\"version\":" + (1 + ready_To_Transfer_P2P.offers[i].items.Count) +
+                        json_tradeoffer = "{\"newversion\":true,\"version\":" + (1 + ready_To_Transfer_P2P.offers[i].items.Count) +
                             ",\"me\":{\"assets\":[";
                         for (int t = 0; t < ready_To_Transfer_P2P.offers[i].items.Count; t++)
                         {
                             // Every asset uses appid 730 and contextid "2" with amount 1. Each
                             // entry ends with a comma, and the Substring below strips the last one
                             // before the array is closed.
-                            x = x + "{\"appid\":730,\"contextid\":\"2\",\"amount\":1,\"assetid\":\"" +
+                            json_tradeoffer = json_tradeoffer + "{\"appid\":730,\"contextid\":\"2\",\"amount\":1,\"assetid\":\"" +
                                 ready_To_Transfer_P2P.offers[i].items[t].item_id + "\"},";
                         }
 
-                        x = x.Substring(0, x.Length - 1);
+                        json_tradeoffer = json_tradeoffer.Substring(0, json_tradeoffer.Length - 1);
                         // The "them" side is left empty, so the offer only gives items to the
                         // buyer.
-                        x = x + "],\"currency\":[],\"ready\":false},\"them\":{\"assets\":[";
-                        x = x + "],\"currency\":[],\"ready\":false}}";
+                        json_tradeoffer = json_tradeoffer + "],\"currency\":[],\"ready\":false},\"them\":{\"assets\":[";
+                        json_tradeoffer = json_tradeoffer + "],\"currency\":[],\"ready\":false}}";
                         try
                         {
                             // The access token is cut out of the trade link, from "token=" up to
                             // the next ';'. Appending ';' first gives an end marker when the token
                             // is the last parameter, so "...&token=abc" yields "abc". Each value
                             // is URL-encoded as a form field.
-                            string str_json = "sessionid=" + FormValue(cookies["sessionid"].Value) +
+                            string form = "sessionid=" + FormValue(cookies["sessionid"].Value) +
                                               "&serverid=1" +
                                               "&partner=" + FormValue(ready_To_Transfer_P2P.offers[i].for_steamid64) +
                                               "&tradeoffermessage=" + FormValue(ready_To_Transfer_P2P.offers[i].trade_message) +
-                                              "&json_tradeoffer=" + FormValue(x) + "&captcha=" +
+                                              "&json_tradeoffer=" + FormValue(json_tradeoffer) + "&captcha=" +
                                               "&trade_offer_create_params=" + FormValue("{\"trade_offer_access_token\":\"" +
                                               xNet.Html.Substring(ready_To_Transfer_P2P.offers[i].tradelink + ";",
                                                   "token=", ";") + "\"}");
                             HttpResponseMessage resp = await SteamRequest(
-                                "https://steamcommunity.com/tradeoffer/new/send", str_json, true, true,
+                                "https://steamcommunity.com/tradeoffer/new/send", form, true, true,
                                 ready_To_Transfer_P2P.offers[i].tradelink);
                             // A success status alone is not enough. The offer counts as created
                             // only if a tradeofferid can be read from the body.
@@ -837,11 +837,11 @@ namespace ZenveNo
                             {
                                 try
                                 {
-                                    string str_json = "sessionid=" + cookies["sessionid"].Value;
+                                    string form = "sessionid=" + cookies["sessionid"].Value;
                                     HttpResponseMessage resp = await SteamRequest(
                                         "https://steamcommunity.com/tradeoffer/" +
                                         off.response.trade_offers_sent[i].tradeofferid + "/cancel",
-                                        str_json, true, true);
+                                        form, true, true);
                                     if (resp.IsSuccessStatusCode)
                                     {
                                         string html = await resp.Content.ReadAsStringAsync();

@@ -123,17 +123,16 @@ namespace ZenveNo
                         // token is the last query parameter. For example,
                         // "...?partner=123&token=AbC" yields "AbC". JSON values are serialized
                         // first and then URL-encoded as form fields.
-                        string to = "sessionid=" + FormValue(cookies["sessionid"].Value) + "&serverid=1&partner=" + FormValue(json_send_trade.data.partner) + "&tradeoffermessage=" + FormValue(json_send_trade.data.tradeoffermessage) + "&json_tradeoffer=" + FormValue(JsonConvert.SerializeObject(json_send_trade.data.json_tradeoffer)) +
+                        string form = "sessionid=" + FormValue(cookies["sessionid"].Value) + "&serverid=1&partner=" + FormValue(json_send_trade.data.partner) + "&tradeoffermessage=" + FormValue(json_send_trade.data.tradeoffermessage) + "&json_tradeoffer=" + FormValue(JsonConvert.SerializeObject(json_send_trade.data.json_tradeoffer)) +
                                     "&captcha=&trade_offer_create_params=" + FormValue(JsonConvert.SerializeObject(new { trade_offer_access_token = (json_send_trade.data.tradelink + ";").Substring("token=", ";") }));
-                        var controlRequestTask = SteamRequest("https://steamcommunity.com/tradeoffer/new/send", to,true,true,json_send_trade.data.tradelink);
-                        var x = await controlRequestTask;
+                        var response = await SteamRequest("https://steamcommunity.com/tradeoffer/new/send", form,true,true,json_send_trade.data.tradelink);
 
-                        if (x.IsSuccessStatusCode)
+                        if (response.IsSuccessStatusCode)
                         {
                             // The offer ID is the text between tradeofferid":" and the next quote
                             // in the response. If it is missing, the result is empty and the
                             // attempt counts as failed.
-                            TradeOfferId = x.Content.ReadAsStringAsync().Result.Substring("tradeofferid\":\"", "\"");
+                            TradeOfferId = response.Content.ReadAsStringAsync().Result.Substring("tradeofferid\":\"", "\"");
                             if (!string.IsNullOrEmpty(TradeOfferId))
                             {
                                 // Kept outside the loop so the mobile confirmation below can
@@ -175,14 +174,14 @@ namespace ZenveNo
                         }
                         else
                         {
-                            SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Trade #{0} WAS not created! Mistake: {1}"), json_send_trade.data.waxid, x.StatusCode.ToString()), AccountLogger));
+                            SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Trade #{0} WAS not created! Mistake: {1}"), json_send_trade.data.waxid, response.StatusCode.ToString()), AccountLogger));
                             // The 500 body is read as raw bytes and passed through the gzip helper
                             // before looking for strError.
-                            if (x.StatusCode==HttpStatusCode.InternalServerError)
+                            if (response.StatusCode==HttpStatusCode.InternalServerError)
                             {
                                 try
                                 {
-                                    var ResponseError = await x.Content.ReadAsByteArrayAsync();
+                                    var ResponseError = await response.Content.ReadAsByteArrayAsync();
                                     string ResponseErrorString = UnzipGzipResponseToUTF8String(ResponseError);
                                     if (!string.IsNullOrEmpty(ResponseErrorString))
                                     {
@@ -210,8 +209,8 @@ namespace ZenveNo
                                     SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Error displaying the text of the error: {0}"), exception.Message), AccountLogger));
                                 }
                             }
-                            else if (x.StatusCode == HttpStatusCode.Unauthorized ||
-                                x.StatusCode == HttpStatusCode.Forbidden)
+                            else if (response.StatusCode == HttpStatusCode.Unauthorized ||
+                                response.StatusCode == HttpStatusCode.Forbidden)
                             {
                                 string api_key;
                                 if (!FindApi(out api_key))
@@ -223,7 +222,7 @@ namespace ZenveNo
                                         Translator.GetText("ATTENTION! If you often see ReLogin in the logs, make sure that you have turned off all such programs. SDA and other utilities / extensions that can create their own authorization sessions for this account"),
                                         AccountLogger));
                                 }
-                                else if (x.StatusCode == HttpStatusCode.Unauthorized)
+                                else if (response.StatusCode == HttpStatusCode.Unauthorized)
                                 {
                                     SendsLogAdd(new Util.Log(
                                         Translator.GetText("Requires ReLogin on steamcommunity.com! (Unauthorized)\nIf this error occurs often, check whether you are logged in to steam from a different IP address (steam breaks the session when logging in from different addresses)"),
@@ -274,12 +273,11 @@ namespace ZenveNo
                     bool success = false;
                     // The body carries the offer ID and the partner. The offer's own page URL is
                     // passed as the last argument of the request.
-                    string to = "sessionid=" + FormValue(cookies["sessionid"].Value) + "&serverid=1&tradeofferid=" +
+                    string form = "sessionid=" + FormValue(cookies["sessionid"].Value) + "&serverid=1&tradeofferid=" +
                          FormValue(a_json.data.tradeid) + "&partner=" + FormValue(a_json.data.partner) + "&captcha=";
-                    var controlRequestTask = SteamRequest(
-                        "https://steamcommunity.com/tradeoffer/" + Uri.EscapeDataString(a_json.data.tradeid.ToString()) + "/accept", to,true,true,
+                    var acc = await SteamRequest(
+                        "https://steamcommunity.com/tradeoffer/" + Uri.EscapeDataString(a_json.data.tradeid.ToString()) + "/accept", form,true,true,
                         "https://steamcommunity.com/tradeoffer/" + Uri.EscapeDataString(a_json.data.tradeid.ToString()) + "/"); 
-                    var acc = await controlRequestTask;
                     if (acc.IsSuccessStatusCode)
                     {
                         // Acceptance counts as successful only when the response body contains
@@ -374,12 +372,11 @@ namespace ZenveNo
                     // Shares the MasOffers set with accept-trade, so the same trade ID is accepted
                     // only once across both message types.
                     if (MasOffers.Contains(a_json.data.tradeid.ToString())) return; //Если список уже содержит эту покупку, то выходим из обработчика
-                    string to = "sessionid=" + FormValue(cookies["sessionid"].Value) + "&serverid=1&tradeofferid=" +
+                    string form = "sessionid=" + FormValue(cookies["sessionid"].Value) + "&serverid=1&tradeofferid=" +
                          FormValue(a_json.data.tradeid) + "&partner=" + FormValue(a_json.data.partner) + "&captcha=";
-                    var controlRequestTask = SteamRequest(
-                        "https://steamcommunity.com/tradeoffer/" + Uri.EscapeDataString(a_json.data.tradeid.ToString()) + "/accept", to,true,true,
+                    var acc = await SteamRequest(
+                        "https://steamcommunity.com/tradeoffer/" + Uri.EscapeDataString(a_json.data.tradeid.ToString()) + "/accept", form,true,true,
                         "https://steamcommunity.com/tradeoffer/" + Uri.EscapeDataString(a_json.data.tradeid.ToString()) + "/"); 
-                    var acc = await controlRequestTask;
                     if (acc.IsSuccessStatusCode)
                     {
                         // Success again depends only on "tradeid" appearing in the response body.
@@ -470,17 +467,16 @@ namespace ZenveNo
                     // seller_steamid, for example "123_456". The same trade ID with another seller
                     // is a different key.
                     if (MasDeclinedOffers.Contains(c_json.data.trade_id + "_" + c_json.data.seller_steamid)) return;
-                    string to = "sessionid=" + FormValue(cookies["sessionid"].Value);
+                    string form = "sessionid=" + FormValue(cookies["sessionid"].Value);
                     // If this account is the seller, the offer is its own and is cancelled.
                     // Otherwise it was received and is declined. The body carries only sessionid.
-                    var controlRequestTask = SteamRequest(
-                        "https://steamcommunity.com/tradeoffer/" + Uri.EscapeDataString(c_json.data.trade_id) + "/" + (steamid == c_json.data.seller_steamid ? "cancel" : "decline"), to,true,true,"");
-                    var c = await controlRequestTask;
-                    if (c.IsSuccessStatusCode)
+                    var response = await SteamRequest(
+                        "https://steamcommunity.com/tradeoffer/" + Uri.EscapeDataString(c_json.data.trade_id) + "/" + (steamid == c_json.data.seller_steamid ? "cancel" : "decline"), form,true,true,"");
+                    if (response.IsSuccessStatusCode)
                     {
                         // The key is stored only when the response contains "tradeofferid". A
                         // failed cancel can therefore be tried again by a later message.
-                        if (c.Content.ReadAsStringAsync().Result.Contains("tradeofferid"))
+                        if (response.Content.ReadAsStringAsync().Result.Contains("tradeofferid"))
                         {
                             MasDeclinedOffers.Add(c_json.data.trade_id + "_" + c_json.data.seller_steamid);
                             SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Trade #{0} was canceled!"),c_json.data.trade_id.ToString()),AccountLogger));
@@ -492,17 +488,17 @@ namespace ZenveNo
                     }
                     else
                     {
-                        SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Trade #{0} WAS not canceled! Mistake: {1}"), c_json.data.trade_id, c.StatusCode.ToString()), AccountLogger));
-                        if (c.StatusCode==HttpStatusCode.InternalServerError)
+                        SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Trade #{0} WAS not canceled! Mistake: {1}"), c_json.data.trade_id, response.StatusCode.ToString()), AccountLogger));
+                        if (response.StatusCode==HttpStatusCode.InternalServerError)
                         {
                             try
                             {
-                                if (!string.IsNullOrEmpty(c.Content.ReadAsStringAsync().Result))
+                                if (!string.IsNullOrEmpty(response.Content.ReadAsStringAsync().Result))
                                 {
                                     string errText = "";
                                     try
                                     {
-                                        errText = JsonConvert.DeserializeObject<dynamic>(c.Content.ReadAsStringAsync().Result)["strError"];
+                                        errText = JsonConvert.DeserializeObject<dynamic>(response.Content.ReadAsStringAsync().Result)["strError"];
                                     }
                                     catch
                                     {
@@ -511,7 +507,7 @@ namespace ZenveNo
                                     {
                                         SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Error text: {0}"),errText),
                                             AccountLogger));
-                                    } else SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Response text: {0}"),c.Content.ReadAsStringAsync().Result),
+                                    } else SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Response text: {0}"),response.Content.ReadAsStringAsync().Result),
                                         AccountLogger));
                                 }
                             }
@@ -520,8 +516,8 @@ namespace ZenveNo
                                 SendsLogAdd(new Util.Log(string.Format(Translator.GetText("Error displaying the text of the error: {0}"), exception.Message), AccountLogger));
                             }
                         }
-                        else if (c.StatusCode == HttpStatusCode.Unauthorized ||
-                                 c.StatusCode == HttpStatusCode.Forbidden)
+                        else if (response.StatusCode == HttpStatusCode.Unauthorized ||
+                                 response.StatusCode == HttpStatusCode.Forbidden)
                         {
                             // Same 401/403 handling as send-trade: logout happens only on 401 and
                             // only when FindApi succeeds.
@@ -535,7 +531,7 @@ namespace ZenveNo
                                     Translator.GetText("ATTENTION! If you often see ReLogin in the logs, make sure that you have turned off all such programs. SDA and other utilities / extensions that can create their own authorization sessions for this account"),
                                     AccountLogger));
                             }
-                            else if (c.StatusCode == HttpStatusCode.Unauthorized)
+                            else if (response.StatusCode == HttpStatusCode.Unauthorized)
                             {
                                 SendsLogAdd(new Util.Log(
                                     Translator.GetText("Requires ReLogin on steamcommunity.com! (Unauthorized)\nIf this error occurs often, check whether you are logged in to steam from a different IP address (steam breaks the session when logging in from different addresses)"),
