@@ -271,34 +271,34 @@ namespace ZenveNo
             {
                 try
                 {
-                    var selectedSale_inventory = await SteamRequest(LinkGenerator.steam_inventory(steamid), false, true, false, "", false).ReceiveJson<SteamInventory>();
+                    var inventory = await SteamRequest(LinkGenerator.steam_inventory(steamid), false, true, false, "", false).ReceiveJson<SteamInventory>();
                     AccountLogger.Info("CheckBagInventory return success!");
                     try
                     {
-                        var _data = new edit_items_req();
+                        var edit_request = new edit_items_req();
                         foreach (var sale in Sales_All)
                         {
-                            var finded = false;
-                            selectedSale_inventory.Assets.ForEach(x =>
+                            var found = false;
+                            inventory.Assets.ForEach(x =>
                             {
                                 if (sale.item_id.ToString() == x.Assetid)
                                 {
-                                    finded = true;
+                                    found = true;
                                 }
                             });
                             // A listing whose asset id is missing from the inventory is treated as
                             // sold. It is sent with price 0 to take it off sale. Placeholder rows
                             // (item_id 0, a limit without a listing) are no listings.
-                            if (!finded && sale.item_id != 0)
+                            if (!found && sale.item_id != 0)
                             {
-                                _data.items.Add(new edit_items_req.Item
+                                edit_request.items.Add(new edit_items_req.Item
                                 {
                                     item_id = sale.item_id,
                                     price = 0
                                 });
                             }
                         }
-                        await EditItems(_data);
+                        await EditItems(edit_request);
                         AccountLogger.Info("Removing saled items success!");
                         break;
                     }
