@@ -14,8 +14,7 @@ namespace ZenveNo.conversionExtension
             {
                 // Formats a base-currency value in the display currency. ToString uses the thread
                 // culture, not the culture argument.
-                double conv = Conversion.ToCurrency(Conversion.ToDouble(value));
-                return conv.ToString();
+                return Conversion.ToCurrency(Conversion.ToDouble(value)).ToString();
             }
             catch (Exception e)
             {

@@ -15,8 +15,7 @@ namespace ZenveNo.conversionExtension
             {
                 // Convert.ToInt32 rounds to the nearest integer with ties to even, so 2.5 becomes
                 // 2 and 3.5 becomes 4. Values outside the int range throw and show 0.
-                int conv = System.Convert.ToInt32(Conversion.ToCurrency(Conversion.ToDouble(value)));
-                return conv;
+                return System.Convert.ToInt32(Conversion.ToCurrency(Conversion.ToDouble(value)));
             }
             catch (Exception e)
             {
