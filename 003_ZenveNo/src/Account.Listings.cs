@@ -308,7 +308,7 @@ namespace ZenveNo
                         {
                             // Which side holds the user's items depends on who made the offer.
                             // itemIds takes the opposite side.
-                            x.yourSteamIdAll = x.offeredYou ? x.deliverItems : x.receiveItems;
+                            x.yourItemIds = x.offeredYou ? x.deliverItems : x.receiveItems;
                             x.receiveItemsName = string.Join("<br/>",
                                 new List<string>() {$"Hash name: {x.name}", $"Item id: {x.itemId}"});
 

@@ -51,7 +51,7 @@ namespace ZenveNo.Util {
             public string receiveItems { get; set; }
 
             [JsonIgnore]
-            public string yourSteamIdAll { get; set; }
+            public string yourItemIds { get; set; }
 
             [JsonIgnore]
             public string receiveItemsName { get; set; }
