@@ -18,14 +18,12 @@ namespace ZenveNo.conversionExtension
             {
                 // The cast throws on null or any non-DateTimeOffset value. The catch then shows
                 // DateTimeOffset.MinValue as "01.01.0001 00:00".
-                DateTimeOffset datetimeoffs = (DateTimeOffset)value;
-                return datetimeoffs.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
+                return ((DateTimeOffset)value).ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
             }
             catch (Exception ex)
             {
-                DateTimeOffset datetimeoffs = DateTimeOffset.MinValue;
                 logger.Error(ex, "DateTimeConverter Convert error");
-                return datetimeoffs.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
+                return DateTimeOffset.MinValue.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
             }
         }
 
